@@ -1,0 +1,3 @@
+namespace Belrezo.AvenueClient.AppServices
+{
+}

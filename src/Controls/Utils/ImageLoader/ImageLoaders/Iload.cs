@@ -1,0 +1,6 @@
+namespace Belrezo.AvenueClient.Controls.Utils.ImageLoader.ImageLoaders
+{
+    internal class Iload
+    {
+    }
+}

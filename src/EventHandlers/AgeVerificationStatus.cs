@@ -1,0 +1,12 @@
+namespace Belrezo.AvenueClient.EventHandlers
+{
+    /// <summary>
+    /// Cancelled is kept distinct from Failed.
+    /// </summary>
+    public enum AgeVerificationStatus
+    {
+        Success,
+        Failed,
+        Cancelled
+    }
+}
