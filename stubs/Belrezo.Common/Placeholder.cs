@@ -1,0 +1,1 @@
+namespace Belrezo.Common.Objects { internal class Placeholder {} }

@@ -1,0 +1,1 @@
+namespace Belrezo.Util.Helpers { internal class Placeholder {} }
