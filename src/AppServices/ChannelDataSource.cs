@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 
 using Belrezo.AvenueClient.EventHandlers;
-using Belrezo.AvenueClient.AppData;
 using Belrezo.AvenueClient.Exceptions;
 
 namespace Belrezo.AvenueClient.AppServices

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Belrezo.AuthClient;
 using Belrezo.AuthClient.EventHandlers;
 using Belrezo.Common.Objects;
-using Belrezo.Util.Compression;
 using Belrezo.Util.Streaming;
 using ProgressChangedEventArgs = Belrezo.Util.Streaming.ProgressChangedEventArgs;
 

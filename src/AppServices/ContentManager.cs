@@ -20,11 +20,9 @@ using System.Management;
 using Belrezo.Common;
 using Belrezo.Common.Objects;
 using Belrezo.Common.Search;
-using Belrezo.Common.Serializable;
 using Belrezo.Util.Extensions;
 using Belrezo.Util.Helpers;
 using Belrezo.Util.Logging;
-using Belrezo.Util.Security.X509;
 
 namespace Belrezo.AvenueClient.AppServices
 {

@@ -1,7 +1,6 @@
 using System.IO.IsolatedStorage;
 using System.Windows;
 using Belrezo.Common;
-using Belrezo.Common.Managers;
 using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.Controls.Utils;
 using Belrezo.AvenueClient.EventHandlers;

@@ -5,7 +5,6 @@ namespace Belrezo.AvenueClient.AppServices
 	using System.Windows;
 
 	using Belrezo.Common.Objects;
-	using Belrezo.Common.Constants;
 
 	/// <summary>
 	/// Requests a password reset for a user, either directly or in the background.

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.ComponentModel;
-using Belrezo.AvenueClient.AuthServiceProxy;
 using Belrezo.Common.Objects;
 using System.Windows.Automation.Peers;
 using Belrezo.AvenueClient.Controls.Home;

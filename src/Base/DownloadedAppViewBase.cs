@@ -14,10 +14,6 @@ using Belrezo.AvenueClient.Controls.Utils;
 using Belrezo.AvenueClient.Controls.Apps;
 using Belrezo.AvenueClient.EventHandlers;
 using Belrezo.AvenueClient.MasterTemplates;
-using Belrezo.AvenueClient.Util.App;
-using Belrezo.AvenueClient.Util.Drawing;
-using Belrezo.AvenueClient.Util.Extensions;
-using Belrezo.AvenueClient.Xml.Manifest;
 
 namespace Belrezo.AvenueClient.Base
 {

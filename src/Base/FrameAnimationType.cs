@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Belrezo.AvenueClient.Controls.Utils;
-using Belrezo.AvenueClient.UILogic;
 using Belrezo.Common;
-using Belrezo.Common.Managers;
 #endregion
 
 

@@ -10,7 +10,6 @@ using Belrezo.AvenueClient.AppServices;
 using System.ComponentModel;
 using System.Collections.Specialized;
 using System.Windows.Threading;
-using Belrezo.Common.Log;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -8,7 +8,6 @@ using System.Windows.Media.Effects;
 
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Base;
-using Belrezo.AvenueClient.Controls.Dialog;
 using Belrezo.AvenueClient.EventHandlers;
 using Belrezo.Common.Objects;
 

@@ -7,7 +7,6 @@ using System.Windows.Shapes;
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Base;
 using Belrezo.AvenueClient.Controls.Utils;
-using Belrezo.AvenueClient.Controls.Store;
 using Belrezo.AvenueClient.MasterTemplates;
 using Belrezo.Common.Objects;
 using Belrezo.Util.Logging;

@@ -7,8 +7,6 @@ using System.Collections.ObjectModel;
 using Belrezo.Common.Objects;
 using Telerik.Windows.Controls;
 using Belrezo.Common;
-using Belrezo.AvenueClient.Controls.Shared;
-using Belrezo.AvenueClient.Controls.Telerik;
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.EventHandlers;
 using Belrezo.Common.Collections;

@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Controls.Spinners;
 using Belrezo.AvenueClient.EventHandlers;
-using Belrezo.Common.Logging;
 using Belrezo.Common.Objects;
 
 namespace Belrezo.AvenueClient.Controls.Apps

@@ -6,7 +6,6 @@ using Belrezo.AvenueClient.EventHandlers;
 using System;
 using Belrezo.Common.Collections;
 using Belrezo.Common.Objects;
-using Belrezo.AvenueClient.Windows;
 
 namespace Belrezo.AvenueClient.Controls.Apps
 {

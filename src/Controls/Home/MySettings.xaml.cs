@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows;
 using Belrezo.AvenueClient;
-using Belrezo.Common.DataContracts;
 using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.Base;
 using Belrezo.AvenueClient.EventHandlers;

@@ -4,16 +4,11 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
-using Belrezo.AvenueClient.Configuration;
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Controls.Utils;
 using Belrezo.AvenueClient.Base;
 using Comm = Belrezo.Common;
-using Belrezo.Common.Utils;
-using Belrezo.Common.Expansion;
-using Belrezo.Common.Parse;
 using Belrezo.Common.Objects;
-using Belrezo.Common.Structure;
 using Belrezo.Common.Collections;
 using Belrezo.Common.Search;
 using Belrezo.AvenueClient.EventHandlers;

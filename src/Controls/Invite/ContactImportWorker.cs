@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Belrezo.Common.Collections;
 using Belrezo.Common.Objects;
-using Belrezo.Common.Objects.WCF;
 using Belrezo.Util.Helpers;
 using Belrezo.Util.Logging;
 

@@ -5,7 +5,6 @@ using Belrezo.AvenueClient.Base;
 using System.Collections.Generic;
 using Belrezo.Util.Helpers;
 using System.Collections.ObjectModel;
-using Belrezo.AvenueClient.Xsd.Generated;
 
 namespace Belrezo.AvenueClient.Controls.Invite
 {

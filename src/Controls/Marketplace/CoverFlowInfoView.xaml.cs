@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Belrezo.AvenueClient.AppProxy;
 using Belrezo.Common;
 using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.EventHandlers;

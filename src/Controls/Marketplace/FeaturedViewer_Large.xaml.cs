@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Belrezo.AvenueClient.Base;
-using Belrezo.AvenueClient.Xsd.Generated;
 using System.Diagnostics;
 using System.Collections.Generic;
 using Belrezo.AvenueClient.EventHandlers;

@@ -7,11 +7,9 @@ using System.Windows.Media.Animation;
 
 using Belrezo.AvenueClient.Base;
 using Belrezo.Common;
-using Belrezo.Common.Interfaces;
 using Belrezo.Common.Objects;
 using Belrezo.Common.Collections;
 using Belrezo.AvenueClient.EventHandlers;
-using Belrezo.AvenueClient.Context;
 using Belrezo.Util.Logging;
 using Telerik.Windows.Controls;
 

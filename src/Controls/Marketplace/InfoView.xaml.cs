@@ -10,7 +10,6 @@ using Belrezo.Util.Helpers;
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Controls.Marketplace;
 using Belrezo.AvenueClient.MasterTemplates;
-using Belrezo.Common.Downloads;
 using Belrezo.Common.Collections;
 
 namespace Belrezo.AvenueClient.Controls.Marketplace

@@ -19,7 +19,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Telerik.Windows.Controls;
 using System.Linq.Expressions;
-using Belrezo.AvenueClient.Controls.Utils.Extended;
 using Telerik.Windows;
 using System.Timers;
 

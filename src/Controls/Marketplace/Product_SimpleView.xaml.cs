@@ -4,7 +4,6 @@ using Telerik.Windows.Controls;
 
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Base;
-using Belrezo.AvenueClient.Controls.Flash;
 using Belrezo.AvenueClient.EventHandlers;
 using Belrezo.AvenueClient.MasterTemplates;
 using System.Windows.Threading;

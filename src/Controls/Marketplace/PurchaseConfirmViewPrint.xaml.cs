@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Belrezo.AvenueClient.Common;
 using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.Base;
 using Belrezo.AvenueClient.AppServices;

@@ -5,7 +5,6 @@ using System.Windows.Media.Animation;
 using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.Base;
 using Belrezo.AvenueClient.AppServices;
-using Belrezo.AvenueClient.Utilities;
 using Belrezo.Util.Helpers;
 
 namespace Belrezo.AvenueClient.Controls.Marketplace

@@ -6,18 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Belrezo.AuthClient;
-using Belrezo.Util.UI;
 using Belrezo.AvenueClient.AppServices;
-using Belrezo.Util.WPF;
 using TelerikControls = Telerik.Windows.Controls;
 using Belrezo.AvenueClient.EventHandlers;
 using Belrezo.Common.Objects;
-using Belrezo.Util.AppBase;
-using Belrezo.Util.Objects;
 using Belrezo.Util.Logging;
 using Belrezo.AvenueClient.MasterTemplates;
-using Belrezo.AvenueClient.Util;
-using Belrezo.Util.WCF.Objects;
 
 namespace Belrezo.AvenueClient.Controls.Marketplace {
   /// <summary>

@@ -4,7 +4,6 @@ using System.Windows;
 using Belrezo.AvenueClient.AppServices;
 using Belrezo.AvenueClient.Base;
 using Belrezo.AvenueClient.EventHandlers;
-using Belrezo.AvenueClient.Helpers;
 using Belrezo.Util.Logging;
 
 namespace Belrezo.AvenueClient.Controls.Marketplace

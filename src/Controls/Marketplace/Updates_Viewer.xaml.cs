@@ -9,14 +9,10 @@ using System.Windows.Media.Animation;
 using Telerik.Windows.Controls;
 using Belrezo.AvenueClient.EventHandlers;
 using System.Collections.ObjectModel;
-using Belrezo.AvenueClient.Controls.Uninstall;
 using Belrezo.AvenueClient.Controls.Marketplace;
-using Belrezo.AvenueClient.Controls.Identity;
 using Belrezo.AvenueClient.AppServices;
 using Microsoft.Win32;
 using Belrezo.Common.Search;
-using Belrezo.AvenueClient.Enums;
-using Belrezo.AvenueClient.Dialogs;
 using Belrezo.AvenueClient.Base;
 
 namespace Belrezo.AvenueClient.Controls.Marketplace

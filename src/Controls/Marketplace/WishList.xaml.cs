@@ -11,7 +11,6 @@ using Belrezo.AvenueClient.EventHandlers;
 
 using Telerik.Windows.Controls;
 using Belrezo.AvenueClient.MasterTemplates;
-using Belrezo.AvenueClient.Managers;
 
 using Belrezo.AvenueClient.AppServices;
 

@@ -5,11 +5,8 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Belrezo.AvenueClient.Base;
 using Belrezo.AvenueClient.AppServices;
-using Belrezo.AvenueClient.Managers;
-using Belrezo.AvenueClient.Controls.Input;
 using Belrezo.AvenueClient.Controls.Spinners;
 using Belrezo.Util.Helpers;
-using Belrezo.UI.Controls;
 
 namespace Belrezo.AvenueClient.Controls.SignUp
 {

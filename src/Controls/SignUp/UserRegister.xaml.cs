@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Belrezo.AvenueClient.Common;
 using Belrezo.AvenueClient.Base;
 using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.AppServices;
 using System.IO;
 using Belrezo.AvenueClient.EventHandlers;
-using Belrezo.AvenueClient.Controls.Dialogs;
 using Belrezo.Util.Logging;
 using Belrezo.Util.Helpers;
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Belrezo.Util.Media;
 
 namespace Belrezo.AvenueClient.Controls.Spinners
 {

@@ -2,7 +2,6 @@ namespace Belrezo.AvenueClient.Controls.Spinners
 {
     using System.Windows;
     using System.Windows.Controls;
-    using Belrezo.AvenueClient.Common;
     using Belrezo.AvenueClient.Base;
 
     /// <summary>

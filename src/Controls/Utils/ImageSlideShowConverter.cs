@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 
-using Belrezo.Common.Logging;
 using Belrezo.Common.Objects;
 using Belrezo.Util;
 

@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Belrezo.AvenueClient.Base;
-using Belrezo.AvenueClient.Constants;
-using Belrezo.AvenueClient.Util;
 
 namespace Belrezo.AvenueClient.Controls.Utils
 {
