@@ -2902,7 +2902,7 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
             if (ContentUninstallProgress != null)
                 ContentUninstallProgress(sender, e);
         }
-        public delegate void UninstallProgressEventHandler(object sender, ProgressEventArgs e);
+        public delegate void UninstallProgressEventHandler(object sender, System.Management.ProgressEventArgs e);
 
         /// <summary>
         /// Raised after a successful uninstall. The arguments are null on both the managed and the
@@ -2916,7 +2916,7 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
         }
         public delegate void UninstallCompleteEventHandler(object sender, System.Management.CompletedEventArgs e);
 
-        protected virtual void OnContentUninstallProgress(ProgressEventArgs e)
+        protected virtual void OnContentUninstallProgress(System.Management.ProgressEventArgs e)
         {
             if (ContentUninstallProgress != null)
                 ContentUninstallProgress(this, e);
