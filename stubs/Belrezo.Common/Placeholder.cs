@@ -1,1 +1,0 @@
-namespace Belrezo.Common.Objects { internal class Placeholder {} }

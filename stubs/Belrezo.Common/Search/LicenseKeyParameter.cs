@@ -1,0 +1,12 @@
+// Stand-in for Belrezo.Common.Search.LicenseKeyParameter (maker's library, not served by any registry): only the members the client uses.
+using System;
+
+namespace Belrezo.Common.Search
+{
+    [Serializable]
+    public class LicenseKeyParameter
+    {
+        public int PageNumber { get; set; }
+        public int RecordsPerPage { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Belrezo.Common.Search.ProductReviewParameter (maker's library, not served by any registry): only the members the client uses.
+using System;
+
+namespace Belrezo.Common.Search
+{
+    [Serializable]
+    public class ProductReviewParameter
+    {
+        public ulong FilterProduct { get; set; }
+        public int PageNumber { get; set; }
+        public int RecordsPerPage { get; set; }
+    }
+}
