@@ -1,1 +1,0 @@
-namespace Belrezo.Util.Helpers { internal class Placeholder {} }
