@@ -1,5 +1,4 @@
 using System;
-using SearchTypes = Belrezo.AvenueClient.Constants.AVConstants.SearchTypes;
 
 namespace Belrezo.AvenueClient.EventHandlers
 {
