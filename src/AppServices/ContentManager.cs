@@ -347,8 +347,13 @@ DROP TABLE IF EXISTS FolderApps;");
 
 DROP TABLE IF EXISTS Folders;");
                             }
-                            sqlCmd.CommandText = sb.ToString();
-                            sqlCmd.ExecuteNonQuery();
+                            // A fresh database has none of the older tables, and SQLite cannot
+                            // run an empty command.
+                            if (sb.Length > 0)
+                            {
+                                sqlCmd.CommandText = sb.ToString();
+                                sqlCmd.ExecuteNonQuery();
+                            }
                         }
                         if (currentDbVersion < 5)
                         {
