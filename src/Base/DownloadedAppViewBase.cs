@@ -12,6 +12,7 @@ using Belrezo.Common.Objects;
 using Belrezo.AvenueClient.Controls.SignUp;
 using Belrezo.AvenueClient.Controls.Utils;
 using Belrezo.AvenueClient.Controls.Apps;
+using Belrezo.AvenueClient.Controls.Marketplace;
 using Belrezo.AvenueClient.EventHandlers;
 using Belrezo.AvenueClient.MasterTemplates;
 

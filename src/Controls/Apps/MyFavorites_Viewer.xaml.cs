@@ -248,7 +248,7 @@ namespace Belrezo.AvenueClient.Controls.Apps
       /// Skips changes raised before initialization completes, such as while XAML sets up the
       /// pager, so no load runs during construction.
       /// </summary>
-      private void dpApps_PageIndexChanged(object sender, PageIndexChangedEventArgs e)
+      private void dpApps_PageIndexChanged(object sender, Telerik.Windows.Controls.PageIndexChangedEventArgs e)
       {
          if (!this.IsInitialized)
          {

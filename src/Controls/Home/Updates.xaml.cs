@@ -60,11 +60,12 @@ namespace Belrezo.AvenueClient.Controls.Home
         }
 
         /// <summary>
-        /// Both quick-link viewers and the favourites viewer send their clicks here.
+        /// Both quick-link viewers and the favourites viewer send their clicks here. They report an
+        /// installed app, which only knows the product's id, name and description.
         /// </summary>
-        private void HandleProductClick(object sender, ProductClickEventArgs e)
+        private void HandleProductClick(object sender, AppClickEventArgs e)
         {
-            OnProductSelected(sender, e);
+            OnProductSelected(sender, new ProductClickEventArgs(new Product() { ProductId = e.App.ProductId, Name = e.App.Name, Description = e.App.Description }));
         }
 
         private void MyFavorites_ViewAll(object sender, EventArgs e)

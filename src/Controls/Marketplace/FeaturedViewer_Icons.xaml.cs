@@ -243,7 +243,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             // Not supported, as the featured items are a cross-section of random categories
         }
 
-        private void dpApps_PageIndexChanged(object sender, PageIndexChangedEventArgs e)
+        private void dpApps_PageIndexChanged(object sender, Telerik.Windows.Controls.PageIndexChangedEventArgs e)
         {
             if (Promotion == null || Promotion.ProductList == null)
             {

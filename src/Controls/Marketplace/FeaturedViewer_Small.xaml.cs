@@ -275,7 +275,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             return;
         }
 
-        private void dpApps_PageIndexChanged(object sender, PageIndexChangedEventArgs e)
+        private void dpApps_PageIndexChanged(object sender, Telerik.Windows.Controls.PageIndexChangedEventArgs e)
         {
             if (this.Promotion == null || this.Promotion.ProductList == null)
                 return;

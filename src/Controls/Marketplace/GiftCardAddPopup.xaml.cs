@@ -286,7 +286,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 giftingItem.Name = @"Avenue Gift Card";
                 giftingItem.OwnerTeamId = 1;
                 giftingItem.OwnerTeamName = @"Belrezo";
-                giftingItem.Price.RetailPrice = giftingItem.GiftAmount.Value;
+                giftingItem.Price.RetailPrice = (decimal)giftingItem.GiftAmount.Value;
                 giftingItem.IconPathSmall = giftingItem.IconPathLarge =  @"/Images/avenue_giftcard.png";
                 
                 Gift.GiftItems.Add(giftingItem);
@@ -332,7 +332,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 giftingItem.Name = @"Avenue Gift Card";
                 giftingItem.OwnerTeamId = 1;
                 giftingItem.OwnerTeamName = @"Belrezo";
-                giftingItem.Price.RetailPrice = giftingItem.GiftAmount.Value;
+                giftingItem.Price.RetailPrice = (decimal)giftingItem.GiftAmount.Value;
                 giftingItem.IconPathSmall = giftingItem.IconPathLarge = @"/Images/avenue_giftcard.png";
 
                 Gift.GiftItems.Add(giftingItem);
@@ -376,7 +376,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 giftingItem.Name = @"Avenue Gift Card";
                 giftingItem.OwnerTeamId = 1;
                 giftingItem.OwnerTeamName = @"Belrezo";
-                giftingItem.Price.RetailPrice = giftingItem.GiftAmount.Value;
+                giftingItem.Price.RetailPrice = (decimal)giftingItem.GiftAmount.Value;
                 giftingItem.IconPathSmall = giftingItem.IconPathLarge = @"/Images/avenue_giftcard.png";
 
                 Gift.GiftItems.Add(giftingItem);

@@ -33,6 +33,11 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
 
         private ObservableCollection<LicenseKey> _licenses = null;
 
+        /// <summary>
+        /// Set when the viewer shows one app's keys only (see LoadLicenseKeys).
+        /// </summary>
+        private ClientDownload _app = null;
+
         #region Events
 
         public delegate void AppSelectedEventHandler(object sender, AppClickEventArgs e);
@@ -83,6 +88,11 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         {
             InitializeComponent();
             Licenses = new ObservableCollection<LicenseKey>();
+        }
+
+        public LicenseViewer(ClientDownload app) : this()
+        {
+            _app = app;
         }
 
         #endregion
@@ -139,9 +149,19 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
 
             foreach (LicenseKey lic in licenses)
             {
+                if (_app != null && lic.ProductId != _app.ProductId)
+                    continue;
                 _licenses.Add(lic);
             }
             this.icViewer.ItemsSource = Licenses;
+        }
+
+        /// <summary>
+        /// Loads the keys of the app given to the constructor (all keys if there is none).
+        /// </summary>
+        public void LoadLicenseKeys()
+        {
+            LoadLicenses(null);
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using System.Windows.Data;
 using Belrezo.AvenueClient.Base;
 using System.Windows.Threading;
 using System.Timers;
