@@ -166,7 +166,7 @@ namespace Belrezo.AvenueClient.AppServices
                 if (cartItem.ProductId == 0)
                 {
                     cartItem.ProductId = 0;
-                    cartItem.ProductTypeId = Collections.ProductType.GiftCard;
+                    cartItem.ProductTypeId = Belrezo.Common.Collections.ProductType.GiftCard;
                     cartItem.DateAvailable = DateTime.MinValue;
                     cartItem.DateCreated = DateTime.MinValue;
                     cartItem.DateDownloadable = DateTime.MinValue;
@@ -207,7 +207,7 @@ namespace Belrezo.AvenueClient.AppServices
                     if (cartItem.ProductId == 0)
                     {
                         cartItem.ProductId = 0;
-                        cartItem.ProductTypeId = Collections.ProductType.GiftCard;
+                        cartItem.ProductTypeId = Belrezo.Common.Collections.ProductType.GiftCard;
                         cartItem.DateAvailable = DateTime.MinValue;
                         cartItem.DateCreated = DateTime.MinValue;
                         cartItem.DateDownloadable = DateTime.MinValue;
