@@ -166,9 +166,9 @@ namespace Belrezo.AvenueClient.AppServices
                 }
                 else
                 {
-                    // A finished install is stored as Locked. The installer folder is removed only
-                    // on this path, so failed installs keep their downloaded files.
-                    _downloadInfo.AppState = ApplicationState.Locked;
+                    // A finished install is stored as Installed. The installer folder is removed
+                    // only on this path, so failed installs keep their downloaded files.
+                    _downloadInfo.AppState = ApplicationState.Installed;
                     this.OutSuccess = true;
                     ContentManager.Installs_Create(_downloadInfo);
                     DeleteInstallerFolder(_downloadInfo.DownloadPath);
