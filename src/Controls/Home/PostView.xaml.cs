@@ -82,11 +82,13 @@ namespace Belrezo.AvenueClient.Controls.Home
             HideSpinner();
 
             ObservableCollection<Post> posts = new ObservableCollection<Post>();
+            posts.CollectionChanged += OnPostViewModelCollectionChanged;
             e.NewPosts.ForEach(post =>
             {
                 posts.Add(post);
             });
             Channel channel = e.NewChannel;
+            channel.PropertyChanged += OnChannelViewModelPropertyChanged;
             channel.Posts.Clear();
             channel.Posts.AddRange(posts);
             Channels.Add(channel);
@@ -130,11 +132,13 @@ namespace Belrezo.AvenueClient.Controls.Home
             HideSpinner();
 
             ObservableCollection<Post> posts = new ObservableCollection<Post>();
+            posts.CollectionChanged += OnPostViewModelCollectionChanged;
             e.NewPosts.ForEach(post =>
             {
                 posts.Add(post);
             });
             Channel channel = e.NewChannel;
+            channel.PropertyChanged += OnChannelViewModelPropertyChanged;
             channel.Posts.Clear();
             channel.Posts.AddRange(posts);
             Channels.Add(channel);
