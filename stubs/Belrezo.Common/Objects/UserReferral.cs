@@ -4,10 +4,14 @@ using System;
 namespace Belrezo.Common.Objects
 {
     /// <summary>
-    /// An invitation sent by the user; the client only passes lists of these on to the server.
+    /// An invitation sent by the user; the client builds one per invited contact and passes the
+    /// list on to the server.
     /// </summary>
     [Serializable]
     public class UserReferral
     {
+        public string Email { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
     }
 }
