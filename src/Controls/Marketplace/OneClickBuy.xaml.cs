@@ -203,6 +203,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace {
                 }
 
                 //Content complete
+                _purchaseResponse = pp.PurchaseResponse;
                 OnGetItNowComplete(_purchaseResponse);
 
                 //Close window

@@ -643,10 +643,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 // Cancels the request still in flight. Its completion handler then sees
                 // CancellationPending and skips its results.
                 if (_productLoader != null)
-                {
                     _productLoader.CancelRequest();
-                    _productLoader = pl;
-                }
+                _productLoader = pl;
                 pl.Proxy = CurrentApp.ProxyClient;
                 pl.ClientSettings = CurrentApp.ClientSettings;
                 pl.HardwareSettings = CurrentApp.ClientHardwareSettings;
@@ -848,10 +846,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 #region Create product loader
                 ProductLoader pl = new ProductLoader();
                 if (_productLoader != null)
-                {
                     _productLoader.CancelRequest();
-                    _productLoader = pl;
-                }
+                _productLoader = pl;
                 pl.Proxy = CurrentApp.ProxyClient;
                 pl.ClientSettings = CurrentApp.ClientSettings;
                 pl.HardwareSettings = CurrentApp.ClientHardwareSettings;
@@ -947,10 +943,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 #region Create product loader
                 ProductLoader pl = new ProductLoader();
                 if (_productLoader != null)
-                {
                     _productLoader.CancelRequest();
-                    _productLoader = pl;
-                }
+                _productLoader = pl;
                 pl.Proxy = CurrentApp.ProxyClient;
                 pl.ClientSettings = CurrentApp.ClientSettings;
                 pl.HardwareSettings = CurrentApp.ClientHardwareSettings;

@@ -275,6 +275,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             TOSAgreement ag = new TOSAgreement(DocumentType.TermsOfService);
 
             PopupFrame frm = new PopupFrame("Belrezo Terms Of Service", ag, Window.GetWindow(this));
+            ag.LicenseOk += delegate { chkAgree.IsChecked = true; frm.Close(); };
             frm.AllowScroll = false;
             frm.ShowDialog();            
         }
