@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Belrezo.Common.Collections;
 using Belrezo.Common.Objects;
+using Belrezo.Util.Helpers;
 
 namespace Belrezo.AuthClient.Server
 {
@@ -134,34 +135,6 @@ namespace Belrezo.AuthClient.Server
             return new string((number ?? string.Empty).Where(char.IsDigit).ToArray());
         }
 
-        private static bool LuhnValid(string digits)
-        {
-            if (digits.Length < 12 || digits.Length > 19)
-            {
-                return false;
-            }
-
-            int sum = 0;
-            bool doubleIt = false;
-            for (int i = digits.Length - 1; i >= 0; i--)
-            {
-                int d = digits[i] - '0';
-                if (doubleIt)
-                {
-                    d *= 2;
-                    if (d > 9)
-                    {
-                        d -= 9;
-                    }
-                }
-
-                sum += d;
-                doubleIt = !doubleIt;
-            }
-
-            return sum % 10 == 0;
-        }
-
         private static bool ExpiryValid(string month, string year)
         {
             int m, y;
@@ -183,7 +156,7 @@ namespace Belrezo.AuthClient.Server
         {
             errMsg = string.Empty;
             string digits = Digits(card.CardNumber);
-            if (!LuhnValid(digits))
+            if (!ValidationUtils.VerifyCardNumber(digits))
             {
                 errMsg = "The card number is not valid.";
                 return false;
@@ -259,7 +232,7 @@ namespace Belrezo.AuthClient.Server
                 bool masked = (card.CardNumber ?? string.Empty).IndexOfAny(new[] { '*', 'X', 'x' }) >= 0 || string.IsNullOrWhiteSpace(card.CardNumber);
                 if (!masked)
                 {
-                    if (!LuhnValid(digits))
+                    if (!ValidationUtils.VerifyCardNumber(digits))
                     {
                         errMsg = "The card number is not valid.";
                         return false;
@@ -484,7 +457,7 @@ namespace Belrezo.AuthClient.Server
                 return account.Billing != null && account.Billing.Cards.Any(c => c.MerchantCardId == card.MerchantCardId);
             }
 
-            return LuhnValid(Digits(card.CardNumber)) && ExpiryValid(card.CardExpirationMonth, card.CardExpirationYear);
+            return ValidationUtils.VerifyCardNumber(Digits(card.CardNumber)) && ExpiryValid(card.CardExpirationMonth, card.CardExpirationYear);
         }
 
         private void Grant(Account account, Session session, PurchaseRequest req, List<OrderLine> lines, PurchaseResponse resp)
