@@ -562,13 +562,13 @@ namespace Belrezo.AvenueClient.AppServices
                 element = StripNameSpaces(element);
 
 
-                // A title or description that starts with the prefix loses its first 14
-                // characters. The title test is case-sensitive while the description test ignores
-                // case. StripHtml runs after the cut.
+                // A title or description that starts with the prefix loses the prefix and the
+                // spaces after it. The title test is case-sensitive while the description test
+                // ignores case. StripHtml runs after the cut.
                 posts = element.Descendants("item")
                         .Select(item => new Post(
-                                    item.Element("title").Value.StartsWith("BelrezoLLC:") ? item.Element("title").Value.Substring(14) : item.Element("title").Value,
-                                    item.Element("description").Value.StartsWith("BelrezoLLC:", StringComparison.InvariantCultureIgnoreCase) ? StripHtml(item.Element("description").Value.Substring(14)) : StripHtml(item.Element("description").Value), 
+                                    item.Element("title").Value.StartsWith("BelrezoLLC:") ? item.Element("title").Value.Substring(11).TrimStart() : item.Element("title").Value,
+                                    item.Element("description").Value.StartsWith("BelrezoLLC:", StringComparison.InvariantCultureIgnoreCase) ? StripHtml(item.Element("description").Value.Substring(11).TrimStart()) : StripHtml(item.Element("description").Value), 
                                     item.Element("link").Value, 
                                     GetDate(item)) { IsRead = IsPostUrlRead(item.Element("link").Value) });
 

@@ -290,7 +290,8 @@ namespace Belrezo.AvenueClient.AppServices
                 _bytesSinceStart = 0;
                 _bytesSinceUpdate = 0;
                 _lastUpdateTime = TimeSpan.Zero;
-                _progressTimer = _speedTimer = DateTime.Now;
+                _progressTimer = DateTime.MinValue;
+                _speedTimer = DateTime.Now;
                 _totalTimeSinceStart = TimeSpan.Zero;
                 _startTime = DateTime.Now;
 
@@ -396,8 +397,8 @@ namespace Belrezo.AvenueClient.AppServices
             TimeSpan ts = currentTime.Subtract(_progressTimer);
 
             // Progress notifications are limited to one per 250 ms so the UI is not flooded by
-            // per-chunk callbacks. The 1.0 check reads the stored _progress, not the new value.
-            if (ts.TotalMilliseconds >= 250 || _progress >= 1.0)
+            // per-chunk callbacks; the last chunk is always reported.
+            if (ts.TotalMilliseconds >= 250 || progress >= 1.0)
             {
                 // update local date/time information
                 _progressTimer = currentTime;

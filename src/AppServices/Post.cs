@@ -21,20 +21,21 @@ namespace Belrezo.AvenueClient.AppServices
 
 
         /// <summary>
-        /// The setter only ever marks a post read, once per link. If ChannelDataSource already
-        /// lists the link, nothing changes and no notification fires. Setting false after a read is
-        /// therefore also ignored.
+        /// The setter only ever marks a post read; setting false is ignored. The link is added to
+        /// ChannelDataSource's read list once, so a link already listed there (a post read before
+        /// the feed was reloaded) still marks the post read.
         /// </summary>
         public bool IsRead
         {
             get { return _isRead; }
             set 
             {
-                if (value == _isRead || ChannelDataSource.Instance.ReadPosts.Contains(this.Link))
+                if (!value || _isRead)
                     return;
 
-                _isRead = value;
-                ChannelDataSource.Instance.ReadPosts.Add(this.Link);
+                _isRead = true;
+                if (!ChannelDataSource.Instance.ReadPosts.Contains(this.Link))
+                    ChannelDataSource.Instance.ReadPosts.Add(this.Link);
 
                 OnPropertyChanged("IsRead");
             }

@@ -17,7 +17,8 @@ namespace Belrezo.AvenueClient.Tests
     [Collection("LocalStore")]
     public class ContentManagerTests
     {
-        private static ulong _nextProductId = 1000;
+        // Above the stand-in store's product ids (1001-1008), which the service tests record locally.
+        private static ulong _nextProductId = 900000;
 
         public ContentManagerTests()
         {
