@@ -23,8 +23,11 @@ namespace Belrezo.AvenueClient.AppServices
         /// <summary>
         /// The setter only ever marks a post read; setting false is ignored. The link is added to
         /// ChannelDataSource's read list once, so a link already listed there (a post read before
-        /// the feed was reloaded) still marks the post read.
+        /// the feed was reloaded) still marks the post read. Not saved with the post: the read list
+        /// keeps it, and setting it while the data file is read would reach
+        /// ChannelDataSource.Instance before that instance exists.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public bool IsRead
         {
             get { return _isRead; }
