@@ -561,6 +561,7 @@ namespace Belrezo.AvenueClient
             // Check for see if there is another instance of this application running
             if (!ApplicationInstanceManager.CreateSingleInstance(Assembly.GetExecutingAssembly().GetName().Name, Application_SingleInstanceCallback))
             {
+                Shutdown();
                 return;
             }
 
