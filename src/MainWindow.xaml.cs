@@ -252,6 +252,13 @@ namespace Belrezo.AvenueClient
                 case "About":
                     new About { Owner = this }.ShowDialog();
                     break;
+                case "GiftCard":
+                    // For me: store credit bought as a cart item; for a friend: a gift.
+                    var giftCard = new GiftCardAddPopup();
+                    giftCard.GetItNow += (s, e) => { if (e.IsForMe) CurrentApp.PerformPurchase(e.Gift.GiftItems[0], true, true, null, null); else CurrentApp.PerformPurchase(e.Gift, true, true, null, null); };
+                    giftCard.AddToCart += (s, e) => { if (e.IsForMe) CurrentApp.AddShoppingCartItem(e.Gift.GiftItems[0]); else CurrentApp.AddShoppingCartItem(e.Gift); };
+                    new PopupFrame("GIFT CARD", giftCard, this) { SizeToContent = SizeToContent.WidthAndHeight }.ShowDialog();
+                    break;
                 case "RedeemGift":
                     new PopupFrame("REDEEM A GIFT", new GiftRedeemPopup(), this) { SizeToContent = SizeToContent.WidthAndHeight }.ShowDialog();
                     break;
