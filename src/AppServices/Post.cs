@@ -21,20 +21,24 @@ namespace Belrezo.AvenueClient.AppServices
 
 
         /// <summary>
-        /// The setter only ever marks a post read, once per link. If ChannelDataSource already
-        /// lists the link, nothing changes and no notification fires. Setting false after a read is
-        /// therefore also ignored.
+        /// The setter only ever marks a post read; setting false is ignored. The link is added to
+        /// ChannelDataSource's read list once, so a link already listed there (a post read before
+        /// the feed was reloaded) still marks the post read. Not saved with the post: the read list
+        /// keeps it, and setting it while the data file is read would reach
+        /// ChannelDataSource.Instance before that instance exists.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public bool IsRead
         {
             get { return _isRead; }
             set 
             {
-                if (value == _isRead || ChannelDataSource.Instance.ReadPosts.Contains(this.Link))
+                if (!value || _isRead)
                     return;
 
-                _isRead = value;
-                ChannelDataSource.Instance.ReadPosts.Add(this.Link);
+                _isRead = true;
+                if (!ChannelDataSource.Instance.ReadPosts.Contains(this.Link))
+                    ChannelDataSource.Instance.ReadPosts.Add(this.Link);
 
                 OnPropertyChanged("IsRead");
             }
