@@ -95,10 +95,7 @@ namespace Belrezo.AvenueClient
             if (login != null)
             {
                 SetStatus(splash, "Signing in...");
-                var auth = new Authenticator { Proxy = CurrentApp.ProxyClient, ConnectionCache = login };
-                auth.DoWork();
-                if (auth.OutSuccess)
-                    HandleUserLoggedIn(this, new UserLoginEventArgs(false, login, null));
+                SignIn(login);
             }
 
             // Downloads left in the queue: unfinished ones download again (once signed in), the
@@ -114,6 +111,15 @@ namespace Belrezo.AvenueClient
 
             splash.Close();
             Go("Home");
+        }
+
+        /// <summary>Automatic login with the remembered login (start-up, expired session).</summary>
+        private void SignIn(ConnectionCache login)
+        {
+            var auth = new Authenticator { Proxy = CurrentApp.ProxyClient, ConnectionCache = login };
+            auth.DoWork();
+            if (auth.OutSuccess)
+                HandleUserLoggedIn(this, new UserLoginEventArgs(false, login, null));
         }
 
         private static bool LicenceAgreed()
@@ -230,8 +236,11 @@ namespace Belrezo.AvenueClient
                     updates.LoadUpdates(UpdateType.All, search);
                     break;
                 case "Invite":
+                    // The first page shows the signed-in user's referral link.
+                    if (!CurrentApp.CheckLogin(null))
+                        break;
                     var invite = new InviteViewer();
-                    invite.RequestClose += (s, e) => Go("Home");
+                    invite.RequestClose += (s, e) => { SendInvitations(e.Contacts); Go("Home"); };
                     invite.RequestCancel += (s, e) => Go("Home");
                     Show(invite);
                     break;
@@ -366,6 +375,18 @@ namespace Belrezo.AvenueClient
             Show(info);
         }
 
+        /// <summary>Invites the contacts the wizard collected (those with an e-mail address).</summary>
+        private void SendInvitations(List<ImportedContact> contacts)
+        {
+            var referrals = (contacts ?? new List<ImportedContact>()).Where(c => !string.IsNullOrEmpty(c.Email))
+                .Select(c => new UserReferral { Email = c.Email, FirstName = c.FirstName, LastName = c.LastName }).ToList();
+            if (referrals.Count == 0)
+                return;
+            string errMsg;
+            ShowMessageDialog("INVITE FRIENDS", AVClientManager.UserReferrals_Create(CurrentApp.ProxyClient, referrals, out errMsg)
+                ? string.Format("{0} invitation(s) sent.", referrals.Count) : errMsg);
+        }
+
         private void OnTitleSet(object sender, TitleSetEventArgs e)
         {
             tbTitle.Text = e.Title;
@@ -428,6 +449,10 @@ namespace Belrezo.AvenueClient
         public void HandleSessionExpired()
         {
             tbUser.Text = "LOG IN";
+            // A remembered login connects again at once; otherwise the next login check asks.
+            ConnectionCache login = ContentManager.Login_Get();
+            if (login != null)
+                SignIn(login);
         }
 
         public void ShowDownloadWarning(bool show)

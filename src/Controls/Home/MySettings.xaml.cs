@@ -527,6 +527,12 @@ namespace Belrezo.AvenueClient.Controls.Home
 
         private void HandleUserUpdated(object sender, UserCreatedEventArgs e)
         {
+            // A failure (or a login failing after the update) is shown over the popup, which stays
+            // open; a success closes it.
+            if (!string.IsNullOrEmpty(e.ErrorMsg))
+                ShowMessageDialog("Account Update", e.ErrorMsg);
+            else if (!e.Failed)
+                Window.GetWindow((DependencyObject)sender).Close();
             LoadAccountInfo();
         }
 

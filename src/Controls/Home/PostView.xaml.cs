@@ -233,6 +233,11 @@ namespace Belrezo.AvenueClient.Controls.Home
         private void AVUserControlBase_Loaded(object sender, RoutedEventArgs e)
         {
             Channels.Clear();
+            // The shell keeps the home page, so this runs on every visit: one subscription each.
+            ChannelDataSource.Instance.ChannelLoaded -= OnChannelLoaded;
+            ChannelDataSource.Instance.ChannelSynchronised -= OnChannelSynched;
+            ChannelDataSource.Instance.ChannelRemoved -= OnChannelRemoved;
+            ChannelDataSource.Instance.FeedLoadException -= OnFeedLoadException;
             ChannelDataSource.Instance.ChannelLoaded += OnChannelLoaded;
             ChannelDataSource.Instance.ChannelSynchronised += OnChannelSynched;
             ChannelDataSource.Instance.ChannelRemoved += OnChannelRemoved;

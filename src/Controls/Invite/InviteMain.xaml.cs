@@ -49,6 +49,7 @@ namespace Belrezo.AvenueClient.Controls.Invite
 
             // The page's window becomes the owner, and ShowDialog blocks until the popup closes.
             frm = new PopupFrame("Belrezo Terms Of Service", ctrl, wilo) { AllowScroll = false };
+            ctrl.LicenseOk += delegate { frm.Close(); };
             frm.ShowDialog();
         }
 
@@ -59,6 +60,7 @@ namespace Belrezo.AvenueClient.Controls.Invite
             PopupFrame frm;
 
             frm = new PopupFrame("Belrezo Privacy Policy", ctrl, wilo) { AllowScroll = false };
+            ctrl.LicenseOk += delegate { frm.Close(); };
             frm.ShowDialog();
         }
     }

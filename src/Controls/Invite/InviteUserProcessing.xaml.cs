@@ -114,7 +114,8 @@ namespace Belrezo.AvenueClient.Controls.Invite
         /// <summary>
         /// All workers are queued before any starts, so Count is final before the first completion
         /// arrives. Starting them in the same loop could let a fast worker hit a partial count and
-        /// fire ContactsLoadedEvent early.
+        /// fire ContactsLoadedEvent early. A source refused below is not queued, so the count never
+        /// waits for a worker that does not run.
         /// </summary>
         protected void ProcessImport()
         {
@@ -122,11 +123,7 @@ namespace Belrezo.AvenueClient.Controls.Invite
 
             foreach (ContactImportCredentials credentials in _creds)
             {
-                _threadQueue.Add(new ContactImportWorker(credentials));
-            }
-
-            foreach (ContactImportWorker worker in _threadQueue)
-            {
+                ContactImportWorker worker = new ContactImportWorker(credentials);
                 switch (worker.Credentials.ImportType)
                 {
                     case ContactImportType.Facebook:
@@ -137,7 +134,7 @@ namespace Belrezo.AvenueClient.Controls.Invite
 
                     case ContactImportType.Twitter:
                         // The tweet is posted on the UI thread before the worker runs; on failure,
-                        // continue skips subscribing and starting this worker.
+                        // continue leaves this worker out of the queue.
                         if (!PostTweet(worker.Credentials.UserName, worker.Credentials.Password))
                         {
                             cbTwitterProcess.IsChecked = false;
@@ -159,6 +156,11 @@ namespace Belrezo.AvenueClient.Controls.Invite
                         break;
                 }
 
+                _threadQueue.Add(worker);
+            }
+
+            foreach (ContactImportWorker worker in _threadQueue)
+            {
                 // The handler is attached before the thread starts, so the completion cannot fire
                 // unobserved.
                 worker.LoadComplete += ContactImport_LoadComplete;
