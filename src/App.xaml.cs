@@ -1174,7 +1174,8 @@ namespace Belrezo.AvenueClient
                     break;
 
                 case FileDownloaderStatus.REQUEST_CANCELDOWNLOAD:
-                    dl.DownloadInfo.AppState = ApplicationState.Canceled;
+                    // A cancelled download's row is already removed, so only a pause is stored.
+                    dl.DownloadInfo.AppState = ApplicationState.DownloadPaused;
                     break;
 
                 default:
@@ -1183,8 +1184,7 @@ namespace Belrezo.AvenueClient
             }
 
             ContentManager.DownloadQueue_Update(dl.DownloadInfo);
-            // The warning is shown only for real failures. A user cancel is recorded as Canceled
-            // without a warning.
+            // The warning is shown only for real failures. A user pause or cancel gets no warning.
             if (dl.OutDownloadStatus != FileDownloaderStatus.SUCCESS && dl.OutDownloadStatus != FileDownloaderStatus.REQUEST_CANCELDOWNLOAD)
                 (MainWindow as MainWindow).ShowDownloadWarning(true);
         }

@@ -2025,11 +2025,18 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
                 sqlFrom.Append(" ORDER BY ");
                 switch (p.Sort.Value)
                 {
+                    // purchaseDate is the time the app was queued for download (App.QueueDownload).
                     case ClientDownloadSort.LastPurchased:
+                    case ClientDownloadSort.DateInstalled:
                         sqlFrom.Append("d.purchaseDate DESC ");
                         break;
                     case ClientDownloadSort.LastLaunched:
+                    case ClientDownloadSort.DateLastUsed:
                         sqlFrom.Append("d.lastRunDate DESC ");
+                        break;
+                    case ClientDownloadSort.AddedToFolder:
+                        // A folder link has no date; the newest link has the highest rowid.
+                        sqlFrom.Append(p.FilterFolder.HasValue ? "fa.rowid DESC " : "d.name ");
                         break;
                     case ClientDownloadSort.Category:
                         sqlFrom.Append("d.categoryName ");

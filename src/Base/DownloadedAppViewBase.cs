@@ -260,26 +260,37 @@ namespace Belrezo.AvenueClient.Base
                     OnAppRemovedFromFolder(new AppClickEventArgs(app));
                     break;
                 case "LicenseKey":
-                    LicenseViewer lv = new LicenseViewer(app);
-                    PopupFrame frame = new PopupFrame("License Keys", lv, Window.GetWindow(this));
-                    // Keys load before ShowDialog, which blocks until the popup closes.
-                    lv.LoadLicenseKeys();
-
-                    frame.SizeToContent = SizeToContent.WidthAndHeight;
-                    // On a 1920x1080 primary screen the minimum size is 480 wide by 540 high.
-                    frame.MinHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2;
-                    frame.MinWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / 4;
-                    frame.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                    frame.ShowDialog();
-
+                    // The keys are fetched and shown once the user confirms the login
+                    // (PerformLoginCheck).
+                    UserLoginCheck login = new UserLoginCheck();
+                    login.Title = "Validate Login";
+                    login.Login += new UserLoginCheck.LoginEventHandler(PerformLoginCheck);
+                    login.LoginCancelled += new UserLoginCheck.LoginCancelledEventHandler(PerformLoginCheckCancelled);
+                    PopupFrame loginFrame = new PopupFrame("License Validation", login, Window.GetWindow(this));
+                    loginFrame.SizeToContent = SizeToContent.WidthAndHeight;
+                    loginFrame.ShowDialog();
                     break;
                 default:
                     break;
             }
         }
 
+        /// <summary>
+        /// Shows the app's keys, which RetrieveAndInsertLicenseKeys has just stored locally.
+        /// </summary>
         protected void ShowLicenseKeys(List<EndUserLicenseKey> lks)
         {
+            LicenseViewer lv = new LicenseViewer(this.DataContext as ClientDownload);
+            PopupFrame frame = new PopupFrame("License Keys", lv, Window.GetWindow(this));
+            // Keys load before ShowDialog, which blocks until the popup closes.
+            lv.LoadLicenseKeys();
+
+            frame.SizeToContent = SizeToContent.WidthAndHeight;
+            // On a 1920x1080 primary screen the minimum size is 480 wide by 540 high.
+            frame.MinHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2;
+            frame.MinWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / 4;
+            frame.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            frame.ShowDialog();
         }
 
         /// <summary>

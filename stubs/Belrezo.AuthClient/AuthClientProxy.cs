@@ -459,7 +459,7 @@ namespace Belrezo.AuthClient
             keys = null;
             totalRowCount = 0;
             errMsg = string.Empty;
-            List<LicenseKey> all = Store().GetLicenseKeys(userName, password, null);
+            List<LicenseKey> all = Store().GetLicenseKeys(userName, password, null, p == null ? null : p.FilterName);
             if (all == null)
             {
                 errMsg = "A bad user name or password was supplied.";

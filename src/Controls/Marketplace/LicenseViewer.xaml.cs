@@ -157,11 +157,15 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         }
 
         /// <summary>
-        /// Loads the keys of the app given to the constructor (all keys if there is none).
+        /// Shows the keys kept on this machine for the app given to the constructor;
+        /// DownloadedAppViewBase fetches and stores them once the user has confirmed the login.
         /// </summary>
         public void LoadLicenseKeys()
         {
-            LoadLicenses(null);
+            List<EndUserLicenseKey> keys;
+            ContentManager.EndUserLicenseKey_Get(_app.ProductId, out keys);
+            Inner_LoadLicenses(keys == null ? null : keys.ConvertAll<LicenseKey>(k => k));
+            HideSpinner();
         }
 
         /// <summary>
@@ -262,6 +266,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 // describe the same paging.
                 loader.LicenseParams.PageNumber = pageIndex;           //initial pass at 0, will default to paging number
                 loader.LicenseParams.RecordsPerPage = this.ItemsPerPage;        //uses the # selected by the user
+                loader.LicenseParams.FilterName = searchText;
                 // Page changes pass false, so the pager's item count is set only by the first load
                 // of a search.
                 loader.BindPager = bindPager;

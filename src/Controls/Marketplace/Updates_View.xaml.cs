@@ -78,6 +78,9 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
 			if (null == update)
 				return;
 
+			update.FileDownloadComplete -= Downloader_FileDownloadComplete;
+			update.FileDownloadComplete += Downloader_FileDownloadComplete;
+
 			var existing = CurrentApp.DownloadUIList.FirstOrDefault(d => d.DownloadInfo.ProductId == update.DownloadInfo.ProductId);
 			var downDesc = existing as FileUpdateDownloader;
 			if (null == downDesc)
@@ -86,7 +89,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
 			if (downDesc == update)
 				return;
 
-			DataContext = update;
+			DataContext = downDesc;
 		}
 
 		private void Downloader_FileDownloadCancelled(object sender, AuthClient.EventHandlers.ContentRequestEventArgs e)

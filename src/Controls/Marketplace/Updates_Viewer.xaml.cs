@@ -322,7 +322,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
 
 		void updateView_UpdateComplete(object sender, ClientUpdateEventArgs e)
 		{
-			var src = sender as FileUpdateDownloader;
+			var src = e.Update;
 			if (src == null) return;
 
 			// icUpdates is filled separately rather than bound to Updates, so a finished update

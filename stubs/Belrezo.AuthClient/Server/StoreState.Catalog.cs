@@ -550,8 +550,8 @@ namespace Belrezo.AuthClient.Server
             return new LicenseKey { LicenseKeyId = k.Id, ProductId = k.ProductId, ProductKey = k.ProductKey, DateAssigned = k.DateAssigned };
         }
 
-        /// <summary>Licence keys of the account named by the credentials; null when they do not match.</summary>
-        internal List<LicenseKey> GetLicenseKeys(string login, string password, ulong? productId)
+        /// <summary>Licence keys of the account named by the credentials (of products whose name holds filterName, if given); null when they do not match.</summary>
+        internal List<LicenseKey> GetLicenseKeys(string login, string password, ulong? productId, string filterName = null)
         {
             lock (_sync)
             {
@@ -561,7 +561,8 @@ namespace Belrezo.AuthClient.Server
                     return null;
                 }
 
-                return _keys.Where(k => k.AccountId == account.Id && (!productId.HasValue || k.ProductId == productId.Value))
+                return _keys.Where(k => k.AccountId == account.Id && (!productId.HasValue || k.ProductId == productId.Value)
+                        && (string.IsNullOrWhiteSpace(filterName) || NameMatches(FindSeedProduct(k.ProductId), filterName)))
                     .OrderByDescending(k => k.DateAssigned)
                     .Select(ToLicenseKey)
                     .ToList();

@@ -39,6 +39,7 @@ namespace Belrezo.Common.Objects
         ApplicationDownloaded = Downloaded,
         DownloadedNotInstalled = Downloaded,
         Complete = Downloaded,
+        Downloadable = Downloaded,
 
         Installing = 4,
         INSTALLING = Installing,
@@ -55,6 +56,7 @@ namespace Belrezo.Common.Objects
         InstallFailed = 6,
         InstallationError = InstallFailed,
         INSTALL_FAIL = InstallFailed,
+        Unavailable = InstallFailed,
 
         DownloadPaused = 7,
         Paused = DownloadPaused,
@@ -102,8 +104,6 @@ namespace Belrezo.Common.Objects
         Validating = 29,
         NoSpace = 30,
         ApplicationDisabled = 31,
-        Downloadable = 32,
-        Unavailable = 33,
         Idle = 34,
         Waiting = 35,
         Running = 36,

@@ -6,6 +6,7 @@ namespace Belrezo.Common.Search
     [Serializable]
     public class LicenseKeyParameter
     {
+        public string FilterName { get; set; }
         public int PageNumber { get; set; }
         public int RecordsPerPage { get; set; }
     }
