@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.DragDrop;
 using Belrezo.Common.Objects;
 using Belrezo.Common.Search;
 using Belrezo.Util.Extensions;
@@ -428,13 +429,22 @@ namespace Belrezo.AvenueClient
             rpbiDownloads.Header = show ? "DOWNLOADS (!)" : "DOWNLOADS";
         }
 
-        /// <summary>Lists the client's folders under MY APPS.</summary>
+        /// <summary>Lists the client's folders under MY APPS; an app dragged from My Apps onto one is added to it.</summary>
         public void RefreshClientFolders(List<Folder> folders)
         {
             foreach (var item in rpbiMyApps.Items.OfType<RadPanelBarItem>().Where(i => i.Tag is Folder).ToList())
                 rpbiMyApps.Items.Remove(item);
             foreach (Folder f in folders ?? new List<Folder>())
-                rpbiMyApps.Items.Add(new RadPanelBarItem { Header = f.FolderName, Tag = f });
+            {
+                var item = new RadPanelBarItem { Header = f.FolderName, Tag = f };
+                RadDragAndDropManager.AddDropQueryHandler(item, (s, e) => { e.QueryResult = e.Options.Payload is ClientDownload; e.Handled = true; });
+                RadDragAndDropManager.AddDropInfoHandler(item, (s, e) =>
+                {
+                    if (e.Options.Status == DragStatus.DropComplete && !ContentManager.Folders_AddAppToFolder(f.FolderId, ((ClientDownload)e.Options.Payload).AppId))
+                        ShowMessageDialog("Folder Error", "The app could not be added to the folder.  Please try again, and if the problem continues, contact support.");
+                });
+                rpbiMyApps.Items.Add(item);
+            }
         }
 
         #endregion
