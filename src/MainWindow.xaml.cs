@@ -188,7 +188,8 @@ namespace Belrezo.AvenueClient
                     apps.AppSelected += OnAppSelected;
                     apps.CategoryTitleSet += OnTitleSet;
                     Show(apps);
-                    apps.LoadApps(arg as Folder, search);
+                    // Without a folder (the MY APPS item itself) the page lists every app: AppViewer's "ALL".
+                    apps.LoadApps(arg as Folder ?? new Folder { FolderName = "ALL" }, search);
                     break;
                 case "ExistingApps":
                     var existing = new ExistingAppViewer();
