@@ -80,7 +80,7 @@ namespace Belrezo.AvenueClient
             RegistryUtils.ReadFromRegistry("Avenue", "Settings", out settings);
             CurrentApp.ClientSettings = (settings as string).XMLDeserialize(typeof(ClientSettings)) as ClientSettings ?? new ClientSettings();
             // CheckCompatibility reads the field this getter fills.
-            _ = CurrentApp.ClientHardwareSettings;
+            HardwareSettings hardware = CurrentApp.ClientHardwareSettings;
 
             SetStatus(splash, "Loading categories...");
             var categories = new CategoryLoader { Proxy = CurrentApp.ProxyClient };
@@ -328,7 +328,10 @@ namespace Belrezo.AvenueClient
 
         private Category CategoryOf(uint categoryId)
         {
-            return CurrentApp.Categories?.Find(c => c.CategoryId == categoryId) ?? new Category { Name = "All" };
+            Category category = null;
+            if (CurrentApp.Categories != null)
+                category = CurrentApp.Categories.Find(c => c.CategoryId == categoryId);
+            return category ?? new Category { Name = "All" };
         }
 
         #endregion

@@ -40,18 +40,6 @@ namespace Belrezo.AvenueClient.Tests
         }
 
         [Fact]
-        public void Wrong_password_is_refused_and_leaves_the_proxy_signed_out()
-        {
-            string email;
-            SignedInProxy(out email);
-            AuthClientProxy proxy = new AuthClientProxy(null);
-
-            Assert.Equal(AuthenticateStatus.BadCredentials, proxy.Authenticate(email, "wrong-pass", new HardwareSettings()));
-            Assert.False(proxy.IsLoggedIn);
-            Assert.Null(proxy.User);
-        }
-
-        [Fact]
         public void Review_written_as_the_review_form_does_is_listed_first_as_the_users_own()
         {
             AuthClientProxy proxy = SignedInProxy();

@@ -8,7 +8,7 @@ namespace Belrezo.AvenueClient.Controls.Spinners
     public partial class ucSpinnerPiston : UserControl
     {
         /// <summary>
-        /// The animation is started by the markup when the control is loaded.
+        /// Only loads the markup; the canvas starts empty.
         /// </summary>
         public ucSpinnerPiston()
         {

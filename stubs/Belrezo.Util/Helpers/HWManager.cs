@@ -12,9 +12,8 @@ using Microsoft.Win32;
 namespace Belrezo.Util.Helpers
 {
     /// <summary>
-    /// Hardware inventory of this machine, read once when the object is created. On Windows the
-    /// values come from the registry, the Win32 API and WMI (video card only); elsewhere from
-    /// /proc and /sys where they exist. A value that cannot be read is left empty or 0.
+    /// Hardware inventory of this machine, read once when the object is created, from the
+    /// registry, the Win32 API and WMI (video card only). A value that cannot be read is left empty or 0.
     /// </summary>
     public class HWManager
     {
@@ -24,27 +23,22 @@ namespace Belrezo.Util.Helpers
 
         public HWManager()
         {
-            bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
-
-            OSName = Safe(() => windows ? ReadWindowsProductName() : ReadOsReleaseName(), null) ?? Environment.OSVersion.Platform.ToString();
+            OSName = Safe(() => ReadWindowsProductName(), null) ?? Environment.OSVersion.Platform.ToString();
             OSVersion = Environment.OSVersion.Version.ToString();
             CoreCount = Environment.ProcessorCount.ToString(CultureInfo.InvariantCulture);
 
             string cpuName = null;
             ulong cpuMHz = 0;
-            Safe(() => { if (windows) { ReadWindowsCpu(out cpuName, out cpuMHz); } else { ReadProcCpu(out cpuName, out cpuMHz); } return true; }, false);
+            Safe(() => { ReadWindowsCpu(out cpuName, out cpuMHz); return true; }, false);
             CPUName = cpuName ?? Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER") ?? string.Empty;
             _cpuMHz = cpuMHz;
             CoreCPUSpeed = cpuMHz.ToString(CultureInfo.InvariantCulture);
 
-            PhysicalMemory = Safe(() => windows ? ReadWindowsMemory() : ReadProcMemory(), 0UL);
+            PhysicalMemory = Safe(() => ReadWindowsMemory(), 0UL);
 
             string videoName = null;
             ulong videoMemory = 0;
-            if (windows)
-            {
-                Safe(() => { ReadWmiVideo(out videoName, out videoMemory); return true; }, false);
-            }
+            Safe(() => { ReadWmiVideo(out videoName, out videoMemory); return true; }, false);
             VideoCardName = videoName ?? string.Empty;
             VideoCardMemory = videoMemory;
 
@@ -57,8 +51,8 @@ namespace Belrezo.Util.Helpers
             HorizontalScreenRes = _screenWidth.ToString(CultureInfo.InvariantCulture);
             VerticalScreenRes = _screenHeight.ToString(CultureInfo.InvariantCulture);
 
-            AvailableDiskSpace = Safe(() => ReadAvailableDiskSpace(windows), 0UL);
-            HasAudioCard = Safe(() => windows ? waveOutGetNumDevs() > 0 : HasLinuxSoundCard(), false);
+            AvailableDiskSpace = Safe(() => ReadAvailableDiskSpace(), 0UL);
+            HasAudioCard = Safe(() => waveOutGetNumDevs() > 0, false);
             HasNetworkConnection = Safe(() => NetworkInterface.GetIsNetworkAvailable(), false);
         }
 
@@ -222,144 +216,9 @@ namespace Belrezo.Util.Helpers
 
         #endregion
 
-        #region Other systems
-
-        private static string ReadOsReleaseName()
+        private static ulong ReadAvailableDiskSpace()
         {
-            const string file = "/etc/os-release";
-            if (!File.Exists(file))
-            {
-                return null;
-            }
-            foreach (string line in File.ReadAllLines(file))
-            {
-                if (line.StartsWith("PRETTY_NAME=", StringComparison.Ordinal))
-                {
-                    return line.Substring("PRETTY_NAME=".Length).Trim().Trim('"');
-                }
-            }
-            return null;
-        }
-
-        private static void ReadProcCpu(out string name, out ulong mhz)
-        {
-            name = null;
-            mhz = 0;
-
-            // The rated maximum (in kHz) where the kernel exposes it, else the current speed.
-            const string maxFreq = "/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq";
-            ulong khz;
-            if (File.Exists(maxFreq) && ulong.TryParse(File.ReadAllText(maxFreq).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out khz))
-            {
-                mhz = khz / 1000;
-            }
-
-            const string cpuInfo = "/proc/cpuinfo";
-            if (!File.Exists(cpuInfo))
-            {
-                return;
-            }
-            foreach (string line in File.ReadAllLines(cpuInfo))
-            {
-                int colon = line.IndexOf(':');
-                if (colon < 0)
-                {
-                    continue;
-                }
-                string key = line.Substring(0, colon).Trim();
-                string value = line.Substring(colon + 1).Trim();
-                if (name == null && key == "model name")
-                {
-                    name = value;
-                }
-                else if (mhz == 0 && key == "cpu MHz")
-                {
-                    double current;
-                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out current))
-                    {
-                        mhz = (ulong)Math.Round(current);
-                    }
-                }
-                if (name != null && mhz != 0)
-                {
-                    break;
-                }
-            }
-        }
-
-        private static ulong ReadProcMemory()
-        {
-            const string file = "/proc/meminfo";
-            if (!File.Exists(file))
-            {
-                return 0;
-            }
-            foreach (string line in File.ReadAllLines(file))
-            {
-                if (line.StartsWith("MemTotal:", StringComparison.Ordinal))
-                {
-                    string[] parts = line.Substring("MemTotal:".Length).Trim().Split(' ');
-                    ulong kb;
-                    if (ulong.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out kb))
-                    {
-                        return kb * 1024;
-                    }
-                }
-            }
-            return 0;
-        }
-
-        private static bool HasLinuxSoundCard()
-        {
-            const string file = "/proc/asound/cards";
-            if (!File.Exists(file))
-            {
-                return false;
-            }
-            string text = File.ReadAllText(file).Trim();
-            return text.Length > 0 && text.IndexOf("no soundcards", StringComparison.OrdinalIgnoreCase) < 0;
-        }
-
-        #endregion
-
-        private static ulong ReadAvailableDiskSpace(bool windows)
-        {
-            string path = windows ? Environment.SystemDirectory : null;
-            if (string.IsNullOrEmpty(path))
-            {
-                path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            }
-            if (string.IsNullOrEmpty(path))
-            {
-                path = Path.GetTempPath();
-            }
-
-            // The drive whose root is the longest prefix of the path holds it (on Unix systems the
-            // mount point, e.g. "/home" rather than "/").
-            DriveInfo best = null;
-            foreach (DriveInfo drive in DriveInfo.GetDrives())
-            {
-                try
-                {
-                    string root = drive.RootDirectory.FullName;
-                    if (path.StartsWith(root, windows ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)
-                        && (root.Length == path.Length || root.EndsWith("\\") || root.EndsWith("/") || path[root.Length] == '\\' || path[root.Length] == '/')
-                        && (best == null || root.Length > best.RootDirectory.FullName.Length)
-                        && drive.IsReady)
-                    {
-                        best = drive;
-                    }
-                }
-                catch (Exception)
-                {
-                    // A drive that cannot be queried is skipped.
-                }
-            }
-            if (best == null)
-            {
-                return 0;
-            }
-            long free = best.AvailableFreeSpace;
+            long free = new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory)).AvailableFreeSpace;
             return (free > 0) ? (ulong)free : 0UL;
         }
     }

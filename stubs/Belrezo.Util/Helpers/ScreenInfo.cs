@@ -22,13 +22,6 @@ namespace Belrezo.Util.Helpers
         {
             get
             {
-                // Without a display server the Windows Forms screen list cannot be read on Unix
-                // systems; asking anyway only produces console noise.
-                if (Environment.OSVersion.Platform == PlatformID.Unix
-                    && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                {
-                    return null;
-                }
                 try
                 {
                     Screen screen = Screen.PrimaryScreen;

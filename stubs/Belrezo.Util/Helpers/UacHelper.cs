@@ -7,8 +7,7 @@ namespace Belrezo.Util.Helpers
     public static class UacHelper
     {
         /// <summary>
-        /// True when the process runs with administrator rights (an elevated token under UAC;
-        /// the root user elsewhere).
+        /// True when the process runs with administrator rights (an elevated token under UAC).
         /// </summary>
         public static bool IsProcessElevated
         {
@@ -16,15 +15,11 @@ namespace Belrezo.Util.Helpers
             {
                 try
                 {
-                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
                     {
-                        using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
-                        {
-                            WindowsPrincipal principal = new WindowsPrincipal(identity);
-                            return principal.IsInRole(WindowsBuiltInRole.Administrator);
-                        }
+                        WindowsPrincipal principal = new WindowsPrincipal(identity);
+                        return principal.IsInRole(WindowsBuiltInRole.Administrator);
                     }
-                    return string.Equals(Environment.UserName, "root", StringComparison.Ordinal);
                 }
                 catch (Exception)
                 {
