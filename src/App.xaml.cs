@@ -450,7 +450,8 @@ namespace Belrezo.AvenueClient
                         var oneClicker = new OneClickBuy();
                         oneClicker.GetItNowComplete +=new OneClickBuy.GetItNowCompleteEventHandler(OneClick_GetItNowComplete);
                         oneClicker.EditPaymentInfo += new OneClickBuy.EditPaymentInfoEventHandler(OneClick_EditPaymentInfo);
-                        oneClicker.LoadProduct(pr);
+                        // Started once the popup holds the page, as the customer load may close the popup.
+                        oneClicker.Loaded += delegate { oneClicker.LoadProduct(pr); };
                         PopupFrame pop = new PopupFrame("QUICK PURCHASE", oneClicker, Window.GetWindow(MainWindow));
                         pop.SizeToContent = SizeToContent.WidthAndHeight;
                         pop.ShowDialog();
@@ -838,11 +839,18 @@ namespace Belrezo.AvenueClient
             if (dp == null)
                 return false;
 
-            // The downloader wraps dp. When a record for the product already exists, the persisted
-            // record below is that existing one (dup).
+            // The downloader wraps dp. When a record for the same version already exists, the
+            // persisted record below is that existing one (dup).
             FileDownloader dl = new FileDownloader(ProxyClient, dp, restartDownload);
 
             var dup = ContentManager.Downloads_Get(dp.ProductId);
+            // Another version's record is the one being replaced: its queue row and file go, and
+            // dp is queued as new.
+            if (dup != null && dup.ProductVersionId != dp.ProductVersionId)
+            {
+                ContentManager.Download_Remove(dup, true);
+                dup = null;
+            }
             if (dup != null)
             {
                 switch (dup.AppState)
@@ -860,9 +868,6 @@ namespace Belrezo.AvenueClient
                         }
                         else
                         {
-                            if (dp.ProductVersionId != dup.ProductVersionId && File.Exists(dup.DownloadPath))
-                                File.Delete(dup.DownloadPath);
-
                             // The existing record is reset to Initializing and stored again so it
                             // matches the newly queued downloader.
                             dup.AppState = ApplicationState.Initializing;
@@ -948,6 +953,11 @@ namespace Belrezo.AvenueClient
             }
 
             var dup = ContentManager.Downloads_Get(dp.ProductId);
+            if (dup != null && dup.ProductVersionId != dp.ProductVersionId)
+            {
+                ContentManager.Download_Remove(dup, true);
+                dup = null;
+            }
             if (dup != null)
             {
                 switch (dup.AppState)
@@ -1051,6 +1061,8 @@ namespace Belrezo.AvenueClient
                 return false;
 
             FileDownloader dl = new FileDownloader(ProxyClient, dp, false);
+            // Resumed from the Downloads page, its end is handled as ProcessWaitQueue's downloads are.
+            dl.FileDownloadComplete += new FileDownloader.FileDownloadCompleteEventHandler(FileDownloadComplete);
 
             lock (_downloadUIList)
             {

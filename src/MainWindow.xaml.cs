@@ -175,6 +175,17 @@ namespace Belrezo.AvenueClient
                     Show(products);
                     products.LoadProducts(arg as Category ?? CategoryOf(0), search);
                     break;
+                case "MostPopular":
+                case "NewReleases":
+                    var featured = new ProductViewer();
+                    featured.ProductSelected += OnProductSelected;
+                    featured.CategoryTitleSet += OnTitleSet;
+                    Show(featured);
+                    if (ctx == "MostPopular")
+                        featured.LoadHottestProducts(search);
+                    else
+                        featured.LoadNewProducts(search);
+                    break;
                 case "Cart":
                     var cart = new ShoppingCart();
                     cart.ShoppingCartItemSelected += OnProductSelected;

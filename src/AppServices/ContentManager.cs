@@ -429,7 +429,7 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
                 return false;
             }
 
-            if (String.IsNullOrEmpty(loginCred.Email) || String.IsNullOrEmpty(loginCred.Password))
+            if (String.IsNullOrEmpty(loginCred.Email) || (loginCred.RememberMe && String.IsNullOrEmpty(loginCred.Password)))
             {
                 return false;
             }

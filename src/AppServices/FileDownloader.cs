@@ -374,30 +374,14 @@ namespace Belrezo.AvenueClient.AppServices
             // NaN or infinity.
             double progress = (double) _bytesRead/(double) _bytesTotal;
 
-            // check to see if our progress timer has ever been initialized
-            if (_progressTimer == DateTime.MinValue)
-            {
-                // locally capture the date-time
-                _progressTimer = DateTime.Now;
-
-                // update progress related properties
-                OnPropertyChanged("Progress");
-                OnPropertyChanged("BytesRead");
-                OnPropertyChanged("TransferSpeed");
-                OnPropertyChanged("TimeRemaining");
-
-                // invoke the event
-                OnFileDownloadProgressChanged(e);
-                return;
-            }
-
             // check if 250 milliseconds have elapsed since our last progress update, 
             // or if our progress is complete.
             DateTime currentTime = DateTime.Now;
             TimeSpan ts = currentTime.Subtract(_progressTimer);
 
             // Progress notifications are limited to one per 250 ms so the UI is not flooded by
-            // per-chunk callbacks; the last chunk is always reported.
+            // per-chunk callbacks; the first chunk (timer at MinValue) and the last are always
+            // reported.
             if (ts.TotalMilliseconds >= 250 || progress >= 1.0)
             {
                 // update local date/time information

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 using Belrezo.AuthClient;
@@ -12,8 +13,8 @@ using static Belrezo.AvenueClient.Tests.ServiceSupport;
 namespace Belrezo.AvenueClient.Tests
 {
     /// <summary>
-    /// The app jobs below the pages: the home page's quick links and favourites, and the licence
-    /// keys page's search.
+    /// The app jobs below the pages: the home page's quick links and favourites, the licence
+    /// keys page's search, a download's progress and an update's queue rows.
     /// </summary>
     [Collection("LocalStore")]
     public class AppJobTests
@@ -58,6 +59,53 @@ namespace Belrezo.AvenueClient.Tests
             Assert.Equal(new[] { "B", "C", "A" }, names(new ClientDownloadParameter { Sort = ClientDownloadSort.DateLastUsed }));
             Assert.Equal(new[] { "C", "B", "A" }, names(new ClientDownloadParameter { Sort = ClientDownloadSort.DateInstalled }));
             Assert.Equal(new[] { "C", "A" }, names(new ClientDownloadParameter { Sort = ClientDownloadSort.AddedToFolder, FilterFolder = Guid.Empty }));
+        }
+
+        [Fact]
+        public void Download_that_arrives_in_one_chunk_ends_at_full_progress()
+        {
+            AuthClientProxy proxy = SignedInProxy();
+            Product garden = LoadProduct(proxy, 1005);
+            ClientDownload dl = new ClientDownload(garden, garden.Versions[0]) { DownloadPath = Path.Combine(TestHome.Path, Guid.NewGuid().ToString("N"), "DL.cmd") };
+            FileDownloader downloader = new FileDownloader(proxy, dl, true);
+            int reports = 0;
+            downloader.FileDownloadProgressChanged += (s, e) => reports++;
+
+            downloader.DoWork();
+
+            Assert.Equal(FileDownloaderStatus.SUCCESS, downloader.OutDownloadStatus);
+            Assert.Equal(1, reports);
+            Assert.Equal(1.0, downloader.Progress);
+            Assert.Equal(1.0, dl.Progress);
+        }
+
+        /// <summary>
+        /// The ContentManager calls of an update through App.QueueDownload (App itself needs WPF):
+        /// the installed old version is the record found, its removal and the new version's
+        /// install leave no queue row to resume at the next start.
+        /// </summary>
+        [Fact]
+        public void Update_leaves_no_queued_row_of_the_product()
+        {
+            ClientDownload old = ContentManagerTests.NewDownload("Update");
+            old.DownloadPath = Path.Combine(TestHome.Path, Guid.NewGuid().ToString("N"), "DL.cmd");
+            old.AppState = ApplicationState.Installed;
+            Assert.True(ContentManager.Installs_Create(old));
+            ClientDownload update = ContentManagerTests.NewDownload("Update");
+            update.ProductId = old.ProductId;
+            update.AppState = ApplicationState.Queued;
+            Assert.True(ContentManager.DownloadQueue_InsertOrUpdate(update));
+
+            ClientDownload dup = ContentManager.Downloads_Get(update.ProductId);
+            Assert.Equal(old.ProductVersionId, dup.ProductVersionId);
+            Assert.True(ContentManager.Download_Remove(dup, true));
+            update.AppState = ApplicationState.Installed;
+            Assert.True(ContentManager.Installs_Create(update));
+
+            List<ClientDownload> queued;
+            Assert.True(ContentManager.Downloads_GetQueued(out queued));
+            Assert.DoesNotContain(queued, q => q.ProductId == old.ProductId);
+            Assert.Equal(update.ProductVersionId, ContentManager.Installs_Get(old.ProductId).ProductVersionId);
         }
 
         [Fact]

@@ -59,8 +59,9 @@ namespace Belrezo.AvenueClient.Tests
                 SQLiteCommand cmd = new SQLiteCommand(conn);
                 cmd.CommandText = "CREATE TABLE Folders (folderId UNIQUEIDENTIFIER, parentFolderId UNIQUEIDENTIFIER, folderName NVARCHAR(50), createdDate DATETIME, lastModifiedDate DATETIME, categoryId UINT); PRAGMA user_version = 2;";
                 cmd.ExecuteNonQuery();
-                cmd.CommandText = "INSERT INTO Folders VALUES (@id, NULL, 'Old', @d, @d, NULL)";
+                cmd.CommandText = "INSERT INTO Folders VALUES (@id, NULL, @n, @d, @d, NULL)";
                 cmd.Parameters.AddWithValue("@id", oldFolder);
+                cmd.Parameters.AddWithValue("@n", "Old");
                 cmd.Parameters.AddWithValue("@d", DateTime.Now);
                 cmd.ExecuteNonQuery();
             }
@@ -91,7 +92,7 @@ namespace Belrezo.AvenueClient.Tests
         [Fact]
         public void Remembered_login_is_kept_alone_and_can_be_forgotten()
         {
-            Assert.False(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = "a@b.c", Password = "" }));
+            Assert.False(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = "a@b.c", Password = "", RememberMe = true }));
 
             Assert.True(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = "first@example.org", Alias = "first", Password = "one", RememberMe = true }));
             Assert.True(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = " Second@Example.org ", Alias = "second", Password = "s3cret", RememberMe = true }));
@@ -107,7 +108,8 @@ namespace Belrezo.AvenueClient.Tests
             Assert.True(ContentManager.Login_RemoveData("second@EXAMPLE.org"));
             Assert.Null(ContentManager.Login_Get());
 
-            Assert.True(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = "third@example.org", Alias = "t", Password = "x", RememberMe = false }));
+            Assert.True(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = "third@example.org", Alias = "t", Password = "x", RememberMe = true }));
+            Assert.True(ContentManager.Login_InsertUpdateData(new ConnectionCache { Email = "third@example.org", Alias = "t", Password = "", RememberMe = false }));
             Assert.Null(ContentManager.Login_Get());
         }
 

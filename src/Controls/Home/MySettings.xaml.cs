@@ -121,8 +121,8 @@ namespace Belrezo.AvenueClient.Controls.Home
                     // Falls back to the typed email when the app has no alias.
                     cache.Alias = String.IsNullOrEmpty(CurrentApp.UserAlias) ? txtUserName.Text : CurrentApp.UserAlias;
                     cache.RememberMe = chkRememberMe.IsChecked.HasValue ? chkRememberMe.IsChecked.Value : false;
-                    // The password is stored only when Remember me is on; otherwise an empty
-                    // password is saved.
+                    // The password is stored only when Remember me is on; otherwise it is left
+                    // empty and the saved login is forgotten.
                     cache.Password = cache.RememberMe ? pbPassword.Password : string.Empty;
                     // By this point the preferences are already in the registry. A login-save
                     // failure reports an error but does not undo them.
