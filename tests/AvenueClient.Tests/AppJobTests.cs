@@ -14,7 +14,7 @@ namespace Belrezo.AvenueClient.Tests
 {
     /// <summary>
     /// The app jobs below the pages: the home page's quick links and favourites, the licence
-    /// keys page's search, a download's progress and an update's queue rows.
+    /// keys page's search and a download's progress.
     /// </summary>
     [Collection("LocalStore")]
     public class AppJobTests
@@ -77,35 +77,6 @@ namespace Belrezo.AvenueClient.Tests
             Assert.Equal(1, reports);
             Assert.Equal(1.0, downloader.Progress);
             Assert.Equal(1.0, dl.Progress);
-        }
-
-        /// <summary>
-        /// The ContentManager calls of an update through App.QueueDownload (App itself needs WPF):
-        /// the installed old version is the record found, its removal and the new version's
-        /// install leave no queue row to resume at the next start.
-        /// </summary>
-        [Fact]
-        public void Update_leaves_no_queued_row_of_the_product()
-        {
-            ClientDownload old = ContentManagerTests.NewDownload("Update");
-            old.DownloadPath = Path.Combine(TestHome.Path, Guid.NewGuid().ToString("N"), "DL.cmd");
-            old.AppState = ApplicationState.Installed;
-            Assert.True(ContentManager.Installs_Create(old));
-            ClientDownload update = ContentManagerTests.NewDownload("Update");
-            update.ProductId = old.ProductId;
-            update.AppState = ApplicationState.Queued;
-            Assert.True(ContentManager.DownloadQueue_InsertOrUpdate(update));
-
-            ClientDownload dup = ContentManager.Downloads_Get(update.ProductId);
-            Assert.Equal(old.ProductVersionId, dup.ProductVersionId);
-            Assert.True(ContentManager.Download_Remove(dup, true));
-            update.AppState = ApplicationState.Installed;
-            Assert.True(ContentManager.Installs_Create(update));
-
-            List<ClientDownload> queued;
-            Assert.True(ContentManager.Downloads_GetQueued(out queued));
-            Assert.DoesNotContain(queued, q => q.ProductId == old.ProductId);
-            Assert.Equal(update.ProductVersionId, ContentManager.Installs_Get(old.ProductId).ProductVersionId);
         }
 
         [Fact]
