@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -654,10 +655,14 @@ namespace Belrezo.AvenueClient.AppServices
         {
             List<Channel> defaultChannels = new List<Channel>();
 
-            // The link and the feed URL are the same address.
+            // The newsFeedUri app setting, when present, names the feed; a relative path starts at
+            // the exe's folder, as for serviceUri. The link and the feed URL are the same address.
+            string feedUrl = ConfigurationManager.AppSettings["newsFeedUri"] ?? "http://news.example/?q=rss.xml";
+            if (!Uri.IsWellFormedUriString(feedUrl, UriKind.Absolute))
+                feedUrl = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, feedUrl);
             Channel tvGuide = new Channel("News", "Check out the latests news from Belrezo",
-                            "http://news.example/?q=rss.xml", "",
-                            "http://news.example/?q=rss.xml",0);
+                            feedUrl, "",
+                            feedUrl,0);
 
             defaultChannels.Add(tvGuide);
 

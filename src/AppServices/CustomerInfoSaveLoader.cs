@@ -6,7 +6,7 @@ namespace Belrezo.AvenueClient.AppServices
 {
     /// <summary>
     /// Saves the customer's billing details and a new payment card in the background. On success
-    /// Card is the card as the service stored it, with its MerchantCardId.
+    /// Card carries the MerchantCardId the service gave it.
     /// </summary>
     public class CustomerInfoSaveLoader : AVClientInfo
     {
@@ -34,7 +34,7 @@ namespace Belrezo.AvenueClient.AppServices
 
         /// <summary>
         /// Updates the customer when the service already has one, creates it otherwise, then adds
-        /// the card and reads the stored card back.
+        /// the card.
         /// </summary>
         public void DoWork()
         {
@@ -48,20 +48,6 @@ namespace Belrezo.AvenueClient.AppServices
                 return;
 
             OutSuccess = AVClientManager.Customer_AddCard(Proxy, Card, out OutErrorMsg);
-            if (!OutSuccess || !string.IsNullOrEmpty(Card.MerchantCardId))
-                return;
-
-            if (AVClientManager.Customer_Get(Proxy, out stored, out OutErrorMsg) && stored != null)
-            {
-                CreditCard saved = stored.Cards.FindLast(c => c.CardName == Card.CardName);
-                if (saved != null)
-                {
-                    Card = saved;
-                    return;
-                }
-            }
-            OutSuccess = false;
-            OutErrorMsg = "Your card was saved, but it could not be read back.  Please reload the page and choose it from your saved cards.";
         }
     }
 }

@@ -48,14 +48,13 @@ namespace Belrezo.AuthClient
 
         #region session properties
 
+        /// <summary>
+        /// True while this proxy holds the session token of a sign-in it has not closed or
+        /// forgotten; KeepAlive is the call that finds an expired session.
+        /// </summary>
         public bool IsLoggedIn
         {
-            get
-            {
-                string token = SessionTokenValue;
-                StoreState store = TryStore();
-                return token != null && store != null && store.IsSessionAlive(token);
-            }
+            get { return SessionTokenValue != null; }
         }
 
         public ClientUser User
@@ -569,19 +568,15 @@ namespace Belrezo.AuthClient
             return WithSession(out errMsg, (store, session) =>
             {
                 string msg;
-                bool ok = store.SaveCustomer(session, customer, false, out msg);
+                bool ok = store.SaveCustomer(session, customer, out msg);
                 return Tuple.Create(ok, msg);
             });
         }
 
+        /// <summary>Saves the profile as Customer_Create does, so an account with none yet gets it.</summary>
         public bool Customer_Update(Customer customer, out string errMsg)
         {
-            return WithSession(out errMsg, (store, session) =>
-            {
-                string msg;
-                bool ok = store.SaveCustomer(session, customer, true, out msg);
-                return Tuple.Create(ok, msg);
-            });
+            return Customer_Create(customer, out errMsg);
         }
 
         /// <summary>Stores the card's metadata and writes the new MerchantCardId into <paramref name="card"/>.</summary>

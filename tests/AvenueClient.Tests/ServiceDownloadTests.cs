@@ -30,9 +30,9 @@ namespace Belrezo.AvenueClient.Tests
         [Fact]
         public void Download_reports_progress_stops_when_cancelled_and_resumes_to_the_whole_file()
         {
-            AuthClientProxy proxy = new AuthClientProxy(null);
-            Assert.Equal(AuthenticateStatus.Success, proxy.Authenticate("reviewer@example.com", "review1234", new HardwareSettings { MachineId = Guid.NewGuid() }));
+            AuthClientProxy proxy = SignedInProxy();
             Product harbor = LoadProduct(proxy, 1004);
+            Buy(proxy, harbor);
             ProductVersion version = harbor.Versions[0];
             ClientDownload dl = new ClientDownload(harbor, version) { DownloadPath = Path.Combine(_folder, "DL" + Path.GetExtension(version.FileName)) };
 
@@ -71,6 +71,30 @@ namespace Belrezo.AvenueClient.Tests
             Assert.Equal(FileDownloaderStatus.ERROR_DOWNLOADREQUESTFAILED, downloader.OutDownloadStatus);
             Assert.Equal(ApplicationState.DOWNLOAD_FAILED, dl.AppState);
             Assert.False(File.Exists(dl.DownloadPath));
+        }
+
+        [Fact]
+        public void News_page_default_channel_reads_the_feed_the_programs_config_names()
+        {
+            // A fresh start of the program: its own config file and no saved feeds yet.
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Belrezo", "RSS Feed Reader", "feeds.xml"));
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            AppDomain program = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "AvenueClient.exe.config") });
+            program.DoCallBack(ReadDefaultChannel);
+
+            Assert.Equal(new[] { "Editor's Picks for the autumn", "Orbit Atlas lands in December" }, program.GetData("titles"));
+            AppDomain.Unload(program);
+        }
+
+        private static void ReadDefaultChannel()
+        {
+            Channel channel = ChannelDataSource.Instance.Channels.Single();
+            for (int i = 0; i < 100 && channel.Posts.Count == 0; i++)
+            {
+                Thread.Sleep(50);
+            }
+
+            AppDomain.CurrentDomain.SetData("titles", channel.Posts.Select(p => p.Title).ToArray());
         }
 
         [Fact]

@@ -90,22 +90,74 @@ namespace Belrezo.AvenueClient.Tests
         }
 
         [Fact]
-        public void Cart_quote_prices_the_order_and_keeps_the_cart()
+        public void Cart_quote_prices_every_product_in_the_cart_even_one_announced_as_coming_soon_and_keeps_the_cart()
         {
             AuthClientProxy proxy = SignedInProxy();
             Product quarry = LoadProduct(proxy, 1003);
             Assert.True(ContentManager.ShoppingCart_InsertOrUpdate(new ProductPurchaseRequest(quarry, proxy.MachineId)));
 
-            ProductPurchaser quote = Purchase(proxy, true, quarry, LoadProduct(proxy, 1007));
+            ProductPurchaser quote = Purchase(proxy, true, quarry, LoadProduct(proxy, 1008));
 
             Assert.True(quote.OutSuccess, quote.OutErrorMsg);
-            Assert.Equal(7.98m, quote.PurchaseResponse.SubTotal);
-            Assert.Equal(0.56m, quote.PurchaseResponse.Tax);
-            Assert.Equal(8.54m, quote.PurchaseResponse.Total);
+            Assert.Equal(24.98m, quote.PurchaseResponse.SubTotal);
+            Assert.Equal(1.75m, quote.PurchaseResponse.Tax);
+            Assert.Equal(26.73m, quote.PurchaseResponse.Total);
             List<ProductPurchaseRequest> cart;
             Assert.True(ContentManager.ShoppingCart_Get(out cart));
             Assert.Contains(cart, c => c.ProductId == 1003);
             ContentManager.ShoppingCart_Remove(cart);
+        }
+
+        [Fact]
+        public void Seeded_account_owns_no_paid_product_and_a_bought_licence_holds_on_the_buying_machine_only()
+        {
+            AuthClientProxy demo = new AuthClientProxy(null);
+            Assert.Equal(AuthenticateStatus.Success, demo.Authenticate("demo@example.com", "demo1234", new HardwareSettings { MachineId = Guid.NewGuid() }));
+            Product ledger = LoadProduct(demo, 1002);
+            Assert.False(ledger.HasPurchased || ledger.HasMachineLicense || LoadProduct(demo, 1003).HasPurchased);
+
+            string email;
+            AuthClientProxy buyer = SignedInProxy(out email);
+            Buy(buyer, LoadProduct(buyer, 1002));
+            Assert.True(LoadProduct(buyer, 1002).HasMachineLicense);
+
+            AuthClientProxy elsewhere = new AuthClientProxy(null);
+            Assert.Equal(AuthenticateStatus.Success, elsewhere.Authenticate(email, Password, new HardwareSettings { MachineId = Guid.NewGuid() }));
+            ledger = LoadProduct(elsewhere, 1002);
+            Assert.True(ledger.HasPurchased);
+            Assert.False(ledger.HasMachineLicense);
+        }
+
+        [Fact]
+        public void Card_saved_at_checkout_is_listed_for_the_next_purchase_edited_and_removed()
+        {
+            AuthClientProxy proxy = SignedInProxy();
+            CustomerInfoSaveLoader save = new CustomerInfoSaveLoader
+            {
+                Proxy = proxy,
+                Customer = new Customer { FirstName = "Ann", LastName = "Lee", Address = "1 Main St", City = "Springfield", Zip = "62701", Country = "USA" },
+                Card = new CreditCard { CardType = "VI", CardName = "Visa ending in 1111", CardNumber = "4111111111111111", CardExpirationMonth = "12", CardExpirationYear = "2099" }
+            };
+            save.DoWork();
+            Assert.True(save.OutSuccess, save.OutErrorMsg);
+
+            CustomerInfoLoader cards = new CustomerInfoLoader { Proxy = proxy };
+            cards.DoWork();
+            CreditCard saved = Assert.Single(cards.OutCustomer.Cards);
+            Assert.Equal(save.Card.MerchantCardId, saved.MerchantCardId);
+            Assert.Equal("Visa ending in 1111", saved.CardName);
+
+            saved.CardExpirationYear = "2098";
+            string err;
+            Assert.True(AVClientManager.Customer_EditCard(proxy, saved, out err), err);
+            cards.DoWork();
+            Assert.Equal("2098", Assert.Single(cards.OutCustomer.Cards).CardExpirationYear);
+
+            CustomerCardRemovalLoader removal = new CustomerCardRemovalLoader(saved.MerchantCardId) { Proxy = proxy };
+            removal.DoWork();
+            Assert.True(removal.OutSuccess, removal.OutErrorMsg);
+            cards.DoWork();
+            Assert.Empty(cards.OutCustomer.Cards);
         }
 
         [Fact]

@@ -56,10 +56,26 @@ namespace Belrezo.AvenueClient.Tests
 
         public static ProductPurchaser Purchase(AuthClientProxy proxy, bool quote, params Product[] products)
         {
-            ProductPurchaser purchaser = new ProductPurchaser { Proxy = proxy };
+            ProductPurchaser purchaser = Order(proxy, products);
             purchaser.PurchaseRequest.IsPrePurchase = quote;
-            purchaser.PurchaseRequest.RequestedProducts.AddRange(products.Select(p => new ProductPurchaseRequest(p, proxy.MachineId)));
             purchaser.DoWork();
+            return purchaser;
+        }
+
+        /// <summary>A paid order with a card, which the billing stand-in pays only because this test's call switches it to paid.</summary>
+        public static void Buy(AuthClientProxy proxy, params Product[] products)
+        {
+            proxy.PaymentsSucceed = true;
+            ProductPurchaser purchaser = Order(proxy, products);
+            purchaser.PurchaseRequest.Card = new CreditCard { CardNumber = "4111 1111 1111 1111", CardExpirationMonth = "12", CardExpirationYear = "2099" };
+            purchaser.DoWork();
+            Assert.True(purchaser.OutSuccess, purchaser.OutErrorMsg);
+        }
+
+        private static ProductPurchaser Order(AuthClientProxy proxy, Product[] products)
+        {
+            ProductPurchaser purchaser = new ProductPurchaser { Proxy = proxy };
+            purchaser.PurchaseRequest.RequestedProducts.AddRange(products.Select(p => new ProductPurchaseRequest(p, proxy.MachineId)));
             return purchaser;
         }
     }

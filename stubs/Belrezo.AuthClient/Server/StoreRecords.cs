@@ -80,7 +80,7 @@ namespace Belrezo.AuthClient.Server
         public string ProductKey;
         public DateTime DateAssigned;
 
-        /// <summary>Machine the key is bound to; Guid.Empty for keys that follow the account.</summary>
+        /// <summary>Machine the key is bound to.</summary>
         public Guid MachineId;
     }
 

@@ -123,10 +123,6 @@ namespace Belrezo.AuthClient.Server
 
         [XmlAttribute]
         public int Age { get; set; }
-
-        /// <summary>Ids of products the account already owns, separated by spaces.</summary>
-        [XmlAttribute]
-        public string Owns { get; set; }
     }
 
     public class SeedProduct
@@ -160,10 +156,6 @@ namespace Belrezo.AuthClient.Server
 
         [XmlAttribute]
         public string EsrbImage { get; set; }
-
-        /// <summary>False for "coming soon" products, which cannot be bought yet.</summary>
-        [XmlAttribute]
-        public bool Available { get; set; } = true;
 
         [XmlAttribute]
         public DateTime Released { get; set; }

@@ -23,22 +23,6 @@ namespace Belrezo.AuthClient.Server
 
         private void SeedCatalog()
         {
-            for (int i = 0; i < _seed.Accounts.Count && i < _accounts.Count; i++)
-            {
-                string owns = _seed.Accounts[i].Owns ?? string.Empty;
-                foreach (string id in owns.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    ulong productId;
-                    SeedProduct product = ulong.TryParse(id, out productId) ? FindSeedProduct(productId) : null;
-                    if (product != null && !_accounts[i].Owned.ContainsKey(product.Id))
-                    {
-                        // Seeded ownership follows the account, so its licence key is bound to no machine.
-                        _accounts[i].Owned.Add(product.Id, product.Released);
-                        EnsureKeyLocked(_accounts[i], product, Guid.Empty);
-                    }
-                }
-            }
-
             foreach (SeedReview r in _seed.Reviews)
             {
                 Account author = FindAccountByEmail(r.Author);
@@ -155,8 +139,8 @@ namespace Belrezo.AuthClient.Server
             target.OwnerTeamId = p.TeamId;
             target.OwnerTeamName = team == null ? string.Empty : team.Name;
             target.DateCreated = p.Released;
-            target.DateAvailable = p.Available ? p.Released : DateTime.MaxValue;
-            target.DateDownloadable = p.Available ? p.Released : DateTime.MaxValue;
+            target.DateAvailable = p.Released;
+            target.DateDownloadable = p.Released;
             target.IconPathLarge = ResolveMedia(p.IconLarge);
             target.IconPathSmall = ResolveMedia(string.IsNullOrEmpty(p.IconSmall) ? p.IconLarge : p.IconSmall);
             target.BannerPathLarge = ResolveMedia(p.BannerLarge);
@@ -196,7 +180,7 @@ namespace Belrezo.AuthClient.Server
                 return account.Owned.ContainsKey(p.Id);
             }
 
-            return _keys.Any(k => k.AccountId == account.Id && k.ProductId == p.Id && (k.MachineId == machineId || k.MachineId == Guid.Empty));
+            return _keys.Any(k => k.AccountId == account.Id && k.ProductId == p.Id && k.MachineId == machineId);
         }
 
         private static List<T> Page<T>(List<T> items, int pageNumber, int recordsPerPage)

@@ -78,7 +78,8 @@ namespace Belrezo.AuthClient.Server
             }
         }
 
-        internal bool SaveCustomer(Session session, Customer customer, bool mustExist, out string errMsg)
+        /// <summary>Saves the account's billing profile, whether or not one was saved before.</summary>
+        internal bool SaveCustomer(Session session, Customer customer, out string errMsg)
         {
             errMsg = string.Empty;
             lock (_sync)
@@ -87,12 +88,6 @@ namespace Belrezo.AuthClient.Server
                 if (customer == null)
                 {
                     errMsg = "No billing information was sent.";
-                    return false;
-                }
-
-                if (mustExist && account.Billing == null)
-                {
-                    errMsg = "There is no billing profile to update.";
                     return false;
                 }
 
@@ -350,9 +345,9 @@ namespace Belrezo.AuthClient.Server
                     }
 
                     SeedProduct product = FindSeedProduct(item.Request.ProductId);
-                    if (product == null || !product.Available)
+                    if (product == null)
                     {
-                        resp.UnavailableProducts.Add(product == null ? (Product)item.Request : BuildProduct(product, session));
+                        resp.UnavailableProducts.Add(item.Request);
                         continue;
                     }
 
@@ -606,7 +601,7 @@ namespace Belrezo.AuthClient.Server
                 foreach (ProductRequest request in requests)
                 {
                     SeedProduct product = request == null ? null : FindSeedProduct(request.ProductId);
-                    if (product == null || !product.Available)
+                    if (product == null)
                     {
                         files.Clear();
                         return false;
@@ -638,7 +633,7 @@ namespace Belrezo.AuthClient.Server
 
                     var metadata = new FileExchangeMetadata { FileExchangeToken = Guid.NewGuid().ToString("N") };
                     metadata.LicenseKeys.AddRange(_keys
-                        .Where(k => k.AccountId == account.Id && k.ProductId == product.Id && (k.MachineId == machineId || k.MachineId == Guid.Empty))
+                        .Where(k => k.AccountId == account.Id && k.ProductId == product.Id && k.MachineId == machineId)
                         .Select(ToLicenseKey));
                     files.Add(metadata);
                     grants.Add(new FileGrant

@@ -1,7 +1,6 @@
 // Stand-in for Belrezo.Util.Helpers.ImportUtils (maker's library, not served by any registry): only the members the client uses.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using Belrezo.Util.Logging;
 
 namespace Belrezo.Util.Helpers
@@ -10,7 +9,6 @@ namespace Belrezo.Util.Helpers
     /// Contact import helpers. Mail and social sources are sign-in web services that this
     /// stand-in does not call: the Google import reports failure (null) and nothing is sent over
     /// the network. Outlook contacts are read from a locally installed Outlook when there is one.
-    /// The service keys come from the application's settings (empty when not configured).
     /// </summary>
     public class ImportUtils
     {
@@ -19,16 +17,16 @@ namespace Belrezo.Util.Helpers
 
         private volatile bool _cancelled;
 
-        /// <summary>Twitter consumer key (app setting "TwitterConsumerKey").</summary>
+        /// <summary>Twitter consumer key: none, as no sign-in service is reached.</summary>
         public static string TWITTER_CK
         {
-            get { return ReadSetting("TwitterConsumerKey"); }
+            get { return string.Empty; }
         }
 
-        /// <summary>Twitter consumer secret (app setting "TwitterConsumerSecret").</summary>
+        /// <summary>Twitter consumer secret: none, as no sign-in service is reached.</summary>
         public static string TWITTER_CS
         {
-            get { return ReadSetting("TwitterConsumerSecret"); }
+            get { return string.Empty; }
         }
 
         /// <summary>Text put in front of the referral link in a wall post.</summary>
@@ -46,19 +44,11 @@ namespace Belrezo.Util.Helpers
         }
 
         /// <summary>
-        /// Facebook OAuth dialog address for the application id in the app setting
-        /// "FacebookAppId", or null when none is configured (the client then opens no popup).
+        /// No sign-in dialog address: no sign-in service is reached, so the client opens no popup.
         /// </summary>
         public Uri Facebook_GetLoginUrl()
         {
-            string appId = ReadSetting("FacebookAppId");
-            if (string.IsNullOrEmpty(appId))
-            {
-                return null;
-            }
-            return new Uri("https://www.facebook.com/dialog/oauth?client_id=" + Uri.EscapeDataString(appId)
-                + "&redirect_uri=" + Uri.EscapeDataString("https://www.facebook.com/connect/login_success.html")
-                + "&response_type=token&display=popup&scope=publish_stream");
+            return null;
         }
 
         /// <summary>
@@ -142,18 +132,6 @@ namespace Belrezo.Util.Helpers
             contact.LastName = (string)item.LastName;
             contact.FullName = (string)item.FullName;
             contacts.Add(contact);
-        }
-
-        private static string ReadSetting(string key)
-        {
-            try
-            {
-                return ConfigurationManager.AppSettings[key] ?? string.Empty;
-            }
-            catch (Exception)
-            {
-                return string.Empty;
-            }
         }
     }
 }
