@@ -3,4 +3,9 @@ rem Installer for Night Harbor 1.0 (store stand-in content): installs a copy of 
 echo Installing Night Harbor 1.0 ...
 mkdir "%LOCALAPPDATA%\Avenue Apps\Night Harbor" 2>nul
 copy /y "%SystemRoot%\System32\notepad.exe" "%LOCALAPPDATA%\Avenue Apps\Night Harbor\NightHarbor.exe" >nul
+rem Registers the uninstall entry the client looks for: it removes the folder and the entry.
+set "app=%LOCALAPPDATA%\Avenue Apps\Night Harbor"
+set "key=HKCU\Software\Microsoft\Windows\CurrentVersion\Uninstall\Avenue Night Harbor"
+reg add "%key%" /v InstallLocation /d "%app%" /f >nul
+reg add "%key%" /v UninstallString /d "cmd.exe /c rd /s /q \"%app%\" & reg delete \"%key%\" /f" /f >nul
 exit /b 0

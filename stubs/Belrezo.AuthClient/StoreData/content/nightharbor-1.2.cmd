@@ -218,4 +218,9 @@ rem payload line 0215: the larger file lets a download report several chunks and
 echo Installing Night Harbor 1.2 ...
 mkdir "%LOCALAPPDATA%\Avenue Apps\Night Harbor" 2>nul
 copy /y "%SystemRoot%\System32\notepad.exe" "%LOCALAPPDATA%\Avenue Apps\Night Harbor\NightHarbor.exe" >nul
+rem Registers the uninstall entry the client looks for: it removes the folder and the entry.
+set "app=%LOCALAPPDATA%\Avenue Apps\Night Harbor"
+set "key=HKCU\Software\Microsoft\Windows\CurrentVersion\Uninstall\Avenue Night Harbor"
+reg add "%key%" /v InstallLocation /d "%app%" /f >nul
+reg add "%key%" /v UninstallString /d "cmd.exe /c rd /s /q \"%app%\" & reg delete \"%key%\" /f" /f >nul
 exit /b 0

@@ -3,4 +3,9 @@ rem Installer for Star Quarry 1.0 (store stand-in content): installs a copy of N
 echo Installing Star Quarry 1.0 ...
 mkdir "%LOCALAPPDATA%\Avenue Apps\Star Quarry" 2>nul
 copy /y "%SystemRoot%\System32\notepad.exe" "%LOCALAPPDATA%\Avenue Apps\Star Quarry\StarQuarry.exe" >nul
+rem Registers the uninstall entry the client looks for: it removes the folder and the entry.
+set "app=%LOCALAPPDATA%\Avenue Apps\Star Quarry"
+set "key=HKCU\Software\Microsoft\Windows\CurrentVersion\Uninstall\Avenue Star Quarry"
+reg add "%key%" /v InstallLocation /d "%app%" /f >nul
+reg add "%key%" /v UninstallString /d "cmd.exe /c rd /s /q \"%app%\" & reg delete \"%key%\" /f" /f >nul
 exit /b 0

@@ -3,4 +3,9 @@ rem Installer for Word Garden 1.0 (store stand-in content): installs a copy of N
 echo Installing Word Garden 1.0 ...
 mkdir "%LOCALAPPDATA%\Avenue Apps\Word Garden" 2>nul
 copy /y "%SystemRoot%\System32\notepad.exe" "%LOCALAPPDATA%\Avenue Apps\Word Garden\WordGarden.exe" >nul
+rem Registers the uninstall entry the client looks for: it removes the folder and the entry.
+set "app=%LOCALAPPDATA%\Avenue Apps\Word Garden"
+set "key=HKCU\Software\Microsoft\Windows\CurrentVersion\Uninstall\Avenue Word Garden"
+reg add "%key%" /v InstallLocation /d "%app%" /f >nul
+reg add "%key%" /v UninstallString /d "cmd.exe /c rd /s /q \"%app%\" & reg delete \"%key%\" /f" /f >nul
 exit /b 0
