@@ -76,7 +76,9 @@ namespace Belrezo.AvenueClient.Tests
             {
                 conn.Open();
                 Assert.Equal(6L, (long)new SQLiteCommand("PRAGMA user_version", conn).ExecuteScalar());
-                Assert.Equal(0L, (long)new SQLiteCommand("SELECT count(*) FROM sqlite_master WHERE name = 'Folders'", conn).ExecuteScalar());
+                SQLiteCommand left = new SQLiteCommand("SELECT count(*) FROM sqlite_master WHERE name = @n", conn);
+                left.Parameters.AddWithValue("@n", "Folders");
+                Assert.Equal(0L, (long)left.ExecuteScalar());
             }
         }
 
