@@ -829,6 +829,21 @@ namespace Belrezo.AvenueClient
             return true;
         }
 
+        /// <summary>
+        /// The existing record of dp's product when it is of dp's version. Another version's record
+        /// is the one being replaced: its queue row and file go, and dp is queued as new.
+        /// </summary>
+        private static ClientDownload DownloadOfSameVersion(ClientDownload dp)
+        {
+            var dup = ContentManager.Downloads_Get(dp.ProductId);
+            if (dup != null && dup.ProductVersionId != dp.ProductVersionId)
+            {
+                ContentManager.Download_Remove(dup, true);
+                return null;
+            }
+            return dup;
+        }
+
         public bool QueueDownload(ClientDownload dp, bool restartDownload)
         {
             return QueueDownload(dp, restartDownload, false);
@@ -843,14 +858,7 @@ namespace Belrezo.AvenueClient
             // persisted record below is that existing one (dup).
             FileDownloader dl = new FileDownloader(ProxyClient, dp, restartDownload);
 
-            var dup = ContentManager.Downloads_Get(dp.ProductId);
-            // Another version's record is the one being replaced: its queue row and file go, and
-            // dp is queued as new.
-            if (dup != null && dup.ProductVersionId != dp.ProductVersionId)
-            {
-                ContentManager.Download_Remove(dup, true);
-                dup = null;
-            }
+            var dup = DownloadOfSameVersion(dp);
             if (dup != null)
             {
                 switch (dup.AppState)
@@ -952,12 +960,7 @@ namespace Belrezo.AvenueClient
                 dp.DownloadPath = Path.Combine(downDir, "DL") + Path.GetExtension(dp.InstallFileName);
             }
 
-            var dup = ContentManager.Downloads_Get(dp.ProductId);
-            if (dup != null && dup.ProductVersionId != dp.ProductVersionId)
-            {
-                ContentManager.Download_Remove(dup, true);
-                dup = null;
-            }
+            var dup = DownloadOfSameVersion(dp);
             if (dup != null)
             {
                 switch (dup.AppState)

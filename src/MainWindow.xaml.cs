@@ -169,22 +169,18 @@ namespace Belrezo.AvenueClient
                     Show(store);
                     break;
                 case "Category":
+                case "MostPopular":
+                case "NewReleases":
                     var products = new ProductViewer { Team = args.Length > 1 ? args[1] as Team : null };
                     products.ProductSelected += OnProductSelected;
                     products.CategoryTitleSet += OnTitleSet;
                     Show(products);
-                    products.LoadProducts(arg as Category ?? CategoryOf(0), search);
-                    break;
-                case "MostPopular":
-                case "NewReleases":
-                    var featured = new ProductViewer();
-                    featured.ProductSelected += OnProductSelected;
-                    featured.CategoryTitleSet += OnTitleSet;
-                    Show(featured);
                     if (ctx == "MostPopular")
-                        featured.LoadHottestProducts(search);
+                        products.LoadHottestProducts(search);
+                    else if (ctx == "NewReleases")
+                        products.LoadNewProducts(search);
                     else
-                        featured.LoadNewProducts(search);
+                        products.LoadProducts(arg as Category ?? CategoryOf(0), search);
                     break;
                 case "Cart":
                     var cart = new ShoppingCart();
