@@ -839,6 +839,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 spList.Visibility = Visibility.Collapsed;
 
                 _searchText = searchText;
+                // A fixed list: with no category, sorting, paging and "Paid only" keep it.
+                _category = null;
                 Title = "STORE > Most Popular";
                 this.tbPageTop.Text = "Most Popular";
                 OnCategoryTitleSet(new TitleSetEventArgs(Title));
@@ -936,6 +938,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 spList.Visibility = Visibility.Collapsed;
 
                 _searchText = searchText;
+                _category = null;
                 Title = "STORE > New Releases";
                 this.tbPageTop.Text = "New Releases";
                 OnCategoryTitleSet(new TitleSetEventArgs(Title));
