@@ -88,10 +88,21 @@ namespace Belrezo.AvenueClient.AppServices
         /// </summary>
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                OutSuccess = false;
+                OutErrorMsg = "We could not connect to the Belrezo servers at this time.  Please try connecting again later.";
+                _outAuthStatus = AuthenticateStatus.Failed;
+            }
+
             // Remember to clean up!
             OnAuthenticateComplete(EventArgs.Empty);
-            _worker.Dispose();
-            _worker = null;
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            worker.Dispose();
+            if (_worker == worker)
+            {
+                _worker = null;
+            }
         }
 
         #endregion
