@@ -482,7 +482,10 @@ namespace Belrezo.AvenueClient.AppServices
 
             Channel channel = e.Result as Channel;
             // Matched by Url, so the first stored channel with that Url receives the posts.
-            _channels[_channels.IndexOf(FindChannelByUrl(channel.Url))].Posts = channel.Posts;
+            int index = _channels.IndexOf(FindChannelByUrl(channel.Url));
+            if (index < 0)
+                return;
+            _channels[index].Posts = channel.Posts;
 
             if (ChannelLoaded != null)
             {
@@ -534,7 +537,10 @@ namespace Belrezo.AvenueClient.AppServices
             }
 
             Channel channel = e.Result as Channel;
-            _channels[_channels.IndexOf(FindChannelByUrl(channel.Url))].Posts = channel.Posts;
+            int index = _channels.IndexOf(FindChannelByUrl(channel.Url));
+            if (index < 0)
+                return;
+            _channels[index].Posts = channel.Posts;
 
             if (ChannelSynchronised != null)
             {
