@@ -132,6 +132,12 @@ namespace Belrezo.AvenueClient.AppServices
     {
       // Raised before the worker is disposed. Handlers read OutSuccess and OutErrorMsg for the
       // outcome.
+      if (e.Error != null)
+      {
+        this._downloadInfo.AppState = ApplicationState.InstallFailed;
+        this.OutSuccess = false;
+        this.OutErrorMsg = e.Error.Message;
+      }
       OnProductInstallComplete(EventArgs.Empty);
 
       // just for consistency with the rest of the threads I've been using, lets clean up the
