@@ -59,9 +59,15 @@ namespace Belrezo.AvenueClient.AppServices
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
 			//Once DoWork completes we call our event to notify the User of the results..not the 'worker'
+            if (e.Error != null)
+            {
+                this.OutSuccess = false;
+                _outCoupon = null;
+                OutErrorMsg = e.Error.Message;
+            }
             OnCouponLoadComplete(EventArgs.Empty);
-            _worker.Dispose();
-            _worker = null;
+            ((BackgroundWorker)sender).Dispose();
+            if (ReferenceEquals(_worker, sender)) { _worker = null; }
         }
         #endregion //Worker Events
         
