@@ -60,6 +60,11 @@ namespace Belrezo.AvenueClient.AppServices
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
 			//Once DoWork completes we call our event to notify the User of the results..not the 'worker'
+            if (e.Error != null)
+            {
+                this.OutSuccess = false;
+                this.OutErrorMsg = e.Error.Message;
+            }
             OnCustomerCardRemovalComplete(EventArgs.Empty);
             // The worker is released only after listeners have run.
             _worker.Dispose();
