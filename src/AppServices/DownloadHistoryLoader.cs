@@ -110,6 +110,13 @@ namespace Belrezo.AvenueClient.AppServices
             // Listeners should read OutDownloads and OutTotalDownloadCount here, after the worker
             // has written them. The event is raised on the caller's synchronization context if it
             // had one.
+            if (e.Error != null)
+            {
+                this.OutSuccess = false;
+                OutErrorMsg = e.Error.Message;
+                _outDownloads = null;
+                _outTotalDownloadCount = 0;
+            }
             OnAppLoadComplete(EventArgs.Empty);
             _worker.Dispose();
             _worker = null;
