@@ -87,6 +87,11 @@ namespace Belrezo.AvenueClient.AppServices
     {
       // The event is raised before the worker is released, and it is raised even when the load
       // failed. Handlers must check OutSuccess.
+      if(e.Error != null)
+      {
+        OutSuccess = false;
+        OutErrorMsg = e.Error.Message;
+      }
       OnAppLoadComplete(EventArgs.Empty);
       _worker.Dispose();
       _worker = null;
@@ -137,6 +142,11 @@ namespace Belrezo.AvenueClient.AppServices
 
     private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
+      if(e.Error != null)
+      {
+        OutSuccess = false;
+        OutErrorMsg = e.Error.Message;
+      }
       OnCustomerInfoLoadComplete(EventArgs.Empty);
       _worker.Dispose();
       _worker = null;
