@@ -103,7 +103,7 @@ namespace Belrezo.AvenueClient.AppServices
 
     public override int GetHashCode()
     {
-      return base.GetHashCode() + Url.GetHashCode();
+      return Url == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Url);
     }
   }
 }
