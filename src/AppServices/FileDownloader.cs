@@ -295,6 +295,16 @@ namespace Belrezo.AvenueClient.AppServices
                 _totalTimeSinceStart = TimeSpan.Zero;
                 _startTime = DateTime.Now;
 
+                // A cancel that arrived during the service request is honoured before the transfer.
+                if (_requestCancelled)
+                {
+                    _requestCancelled = false;
+
+                    _downloadInfo.AppState = ApplicationState.DOWNLOAD_CANCELLED;
+                    _outDownloadStatus = FileDownloaderStatus.REQUEST_CANCELDOWNLOAD;
+                    return;
+                }
+
                 _outDownloadStatus = FileDownloaderStatus.SUCCESS;
 
                 OnPropertyChanged("BytesRead");
@@ -329,6 +339,10 @@ namespace Belrezo.AvenueClient.AppServices
                     "An unexptected error occurred while trying to process your download (possibly due to a dropped internet connection or interference).  Please re-attempt your download and contact support if the problem continues.";
                 _downloadInfo.AppState = ApplicationState.DOWNLOAD_FAILED;
                 _outDownloadStatus = FileDownloaderStatus.ERROR_UNKNOWN;
+            }
+            finally
+            {
+                _contentProxy = null;
             }
         }
 

@@ -56,6 +56,12 @@ namespace Belrezo.AvenueClient.Tests
             string content = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreData", "content", version.FileName);
             Assert.Equal(File.ReadAllBytes(content), File.ReadAllBytes(dl.DownloadPath));
             Assert.NotNull(ContentManager.EndUserLicenseKey_Get(1004));
+
+            // A cancel asked for between runs stops the next run before it downloads again.
+            resumed.CancelRequest();
+            resumed.DoWork();
+            Assert.Equal(FileDownloaderStatus.REQUEST_CANCELDOWNLOAD, resumed.OutDownloadStatus);
+            Assert.Equal(ApplicationState.DOWNLOAD_CANCELLED, dl.AppState);
         }
 
         [Fact]
