@@ -68,8 +68,9 @@ namespace Belrezo.AvenueClient.AppServices
 			//Once DoWork completes we call our event to notify the User of the results..not the 'worker'
             OnGiftRedemptionComplete(EventArgs.Empty);
             // The worker is released only after listeners have run.
-            _worker.Dispose();
-            _worker = null;
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            worker.Dispose();
+            if (_worker == worker) { _worker = null; }
         }
         #endregion //Worker Events
         
