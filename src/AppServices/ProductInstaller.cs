@@ -148,7 +148,7 @@ namespace Belrezo.AvenueClient.AppServices
                 if (_filePaths.Count > 0)
                 {
                     mainExe = _filePaths.FirstOrDefault(f => f.Value.EndsWith(exeName, StringComparison.InvariantCultureIgnoreCase));
-                    if (!mainExe.HasValue) mainExe = _filePaths.First();
+                    if (mainExe.Value.Key == null) mainExe = _filePaths.First();
                     // The install path is the folder of the full path. For example, C:\Program
                     // Files\App\app.exe gives C:\Program Files\App.
                     _downloadInfo.InstallPath = mainExe.Value.Key.Substring(0, mainExe.Value.Key.LastIndexOf('\\'));
@@ -291,6 +291,13 @@ namespace Belrezo.AvenueClient.AppServices
         {
             // Raised on the thread that called DoWorkAsync when that thread has a synchronization
             // context, such as the WPF dispatcher, so listeners can read the results there.
+            if (e.Error != null)
+            {
+                _downloadInfo.AppState = ApplicationState.InstallFailed;
+                this.OutSuccess = false;
+                this.OutErrorMsg = string.Format("Failed to install {0}.", (string.IsNullOrEmpty(_downloadInfo.Name) ? "[unknown app]" : _downloadInfo.Name));
+                EventLogger.LogError(this.OutErrorMsg, e.Error.Message);
+            }
             OnProductInstallComplete(EventArgs.Empty);
             _worker.Dispose();
             _worker = null;
