@@ -99,8 +99,12 @@ namespace Belrezo.AvenueClient.AppServices
 
             // The worker is released after listeners run; each DoWorkAsync call creates a fresh
             // one.
-            _worker.Dispose();
-            _worker = null;
+            BackgroundWorker finished = (BackgroundWorker)sender;
+            finished.Dispose();
+            if (_worker == finished)
+            {
+                _worker = null;
+            }
         }
 
         protected virtual void OnProductLoadComplete(EventArgs e)
