@@ -103,8 +103,8 @@ namespace Belrezo.AvenueClient.AppServices
         {
             OnProductReviewLoadComplete(EventArgs.Empty);
 
-            _worker.Dispose();
-            _worker = null;
+            ((BackgroundWorker)sender).Dispose();
+            if (_worker == sender) _worker = null;
         }
 
         #endregion Worker Thread Methods
