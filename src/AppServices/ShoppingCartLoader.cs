@@ -73,6 +73,11 @@ namespace Belrezo.AvenueClient.AppServices
         /// </summary>
         public void DoWorkAsync()
         {
+            if (_worker != null && _worker.IsBusy)
+            {
+                return;
+            }
+
             _worker = new BackgroundWorker();
             _worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
             _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Worker_RunWorkerCompleted);
@@ -256,8 +261,12 @@ namespace Belrezo.AvenueClient.AppServices
         {
             OnShoppingCartLoadComplete(EventArgs.Empty);
 
-            _worker.Dispose();
-            _worker = null;
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            worker.Dispose();
+            if (_worker == worker)
+            {
+                _worker = null;
+            }
         }
 
         protected virtual void OnShoppingCartLoadComplete(EventArgs e)
