@@ -95,6 +95,7 @@ namespace Belrezo.AvenueClient.Base
             // Scale needs the window's presentation source, which is only available once the
             // window is loaded.
             this.Loaded += new RoutedEventHandler(AVWindowBase_Loaded);
+            this.Closed += (s, args) => Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
 
         }
 
