@@ -20,30 +20,48 @@ namespace Belrezo.AvenueClient.Base
         /// WatermarkForeground dependency property.
         /// </summary>
         public static readonly DependencyProperty WatermarkForegroundProperty =
-            DependencyProperty.Register("WatermarkForeground", typeof(Brush), typeof(WatermarkTextBox));
+            DependencyProperty.Register("WatermarkForeground", typeof(Brush), typeof(WatermarkTextBox),
+            new PropertyMetadata(OnWatermarkPropertyChanged));
         /// <summary>
         /// WatermarkBackground dependency property.
         /// </summary>
         public static readonly DependencyProperty WatermarkBackgroundProperty =
-            DependencyProperty.Register("WatermarkBackground", typeof(Brush), typeof(WatermarkTextBox));
+            DependencyProperty.Register("WatermarkBackground", typeof(Brush), typeof(WatermarkTextBox),
+            new PropertyMetadata(OnWatermarkPropertyChanged));
         /// <summary>
         /// StandardForeground dependency property.
         /// </summary>
         public static readonly DependencyProperty StandardForegroundProperty =
-            DependencyProperty.Register("StandardForeground", typeof(Brush), typeof(WatermarkTextBox));
+            DependencyProperty.Register("StandardForeground", typeof(Brush), typeof(WatermarkTextBox),
+            new PropertyMetadata(OnWatermarkPropertyChanged));
         /// <summary>
         /// StandardBackground dependency property.
         /// </summary>
         public static readonly DependencyProperty StandardBackgroundProperty =
-            DependencyProperty.Register("StandardBackground", typeof(Brush), typeof(WatermarkTextBox));
+            DependencyProperty.Register("StandardBackground", typeof(Brush), typeof(WatermarkTextBox),
+            new PropertyMetadata(OnWatermarkPropertyChanged));
         /// <summary>
         /// WatermarkText dependency property.
         /// </summary>
         public static readonly DependencyProperty WatermarkTextProperty =
             DependencyProperty.Register("WatermarkText", typeof(string), typeof(WatermarkTextBox),
-            new PropertyMetadata("Search"));
+            new PropertyMetadata("Search", OnWatermarkPropertyChanged));
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Re-applies the watermark when a property is set without going through its wrapper.
+        /// </summary>
+        private static void OnWatermarkPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            WatermarkTextBox box = (WatermarkTextBox)d;
+            if (e.Property == WatermarkTextProperty && (string)e.OldValue == box.Text)
+            {
+                box.Text = (string)e.NewValue;
+            }
+
+            box.ApplyWatermark();
+        }
 
         /// <summary>
         /// Initializes a new instance of the WatermarkTextBox.
@@ -175,8 +193,8 @@ namespace Belrezo.AvenueClient.Base
         {
             // Only reached when the prompt is cleared on focus. User text typed after that keeps
             // these brushes until the box is empty again.
-            this.Foreground = this.StandardForeground;
-            this.Background = this.StandardBackground;
+            if (this.StandardForeground != null) this.Foreground = this.StandardForeground; else this.ClearValue(ForegroundProperty);
+            if (this.StandardBackground != null) this.Background = this.StandardBackground; else this.ClearValue(BackgroundProperty);
         }
 
         /// <summary>
