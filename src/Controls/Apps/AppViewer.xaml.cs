@@ -462,6 +462,7 @@ namespace Belrezo.AvenueClient.Controls.Apps
         {
             // Install and launch are checked separately. A download that is not installed starts
             // installing, and the app is run only if its state is already Installed.
+            if (e.App == null) return;
             if (e.App.AppState == ApplicationState.Downloadable || e.App.AppState == ApplicationState.Unavailable)
             {
                 CurrentApp.BeginApplicationInstall(e.App);
