@@ -284,6 +284,10 @@ namespace Belrezo.AvenueClient.Controls.Apps
                     return;
                 }
                 var dl = DataContext as ClientDownload;
+                if (dl == null)
+                {
+                    return;
+                }
                 // Copies the installer's download info onto the bound download, then rebuilds the
                 // tile from it.
                 dl.SetData(pi.DownloadInfo);
