@@ -28,6 +28,8 @@ namespace Belrezo.AvenueClient.Controls.Apps
         public App_IconView()
         {
             InitializeComponent();            
+            this.Loaded += (s, args) => CheckDataContextUpdates();
+            this.Unloaded += (s, args) => CurrentApp.InstallList.CollectionChanged -= new NotifyCollectionChangedEventHandler(InstallList_CollectionChanged);
         }
 
         private void btnItem_Click(object sender, RoutedEventArgs e)
@@ -94,7 +96,7 @@ namespace Belrezo.AvenueClient.Controls.Apps
 
         /// <summary>
         /// Brings the icon, menu and spinner in line with the bound download's current state. It
-        /// runs when the data context changes and again after an install completes. It returns at
+        /// runs when the data context changes, when the view is loaded, and again after an install completes. It returns at
         /// once when the data context is not a ClientDownload.
         /// </summary>
         private void CheckDataContextUpdates()
