@@ -47,6 +47,17 @@ namespace Belrezo.AvenueClient.Controls.Apps
 
         private void DownloadedAppViewBase_DataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            ClientDownload oldItem = e.OldValue as ClientDownload;
+            if (oldItem != null)
+            {
+                var oldFd = CurrentApp.DownloadUIList.FirstOrDefault(curr => curr.DownloadInfo.ProductId == oldItem.ProductId);
+                if (oldFd != null)
+                {
+                    oldFd.FileDownloadProgressChanged -= FileDownloadProgressChanged;
+                    oldFd.FileDownloadComplete -= fd_FileDownloadComplete;
+                }
+            }
+
             CheckDataContextUpdates();
         }
 
@@ -271,6 +282,10 @@ namespace Belrezo.AvenueClient.Controls.Apps
                 }
 
                 ClientDownload curItem = this.DataContext as ClientDownload;
+                if (curItem == null || curItem.ProductId != pI.DownloadInfo.ProductId)
+                {
+                    return;
+                }
                 
                 //update object
                 curItem.SetData(pI.DownloadInfo);
