@@ -114,6 +114,7 @@ namespace Belrezo.AvenueClient.Controls.Home
                 (Application.Current as App).ClientSettings = _settings;
 
                 // Update the saved login info
+                if (spLoginEdit.Visibility == Visibility.Visible)
                 try
                 {
                     ConnectionCache cache = new ConnectionCache();
