@@ -85,6 +85,10 @@ namespace Belrezo.AvenueClient.Controls.Invite
 
             // Workers from an earlier visit are dropped here so they do not inflate the completion
             // target.
+            foreach (ContactImportWorker oldWorker in new List<ContactImportWorker>(_threadQueue))
+            {
+                oldWorker.LoadComplete -= ContactImport_LoadComplete;
+            }
             _threadQueue.Clear();
             ProcessImport();
         }
@@ -159,7 +163,7 @@ namespace Belrezo.AvenueClient.Controls.Invite
                 _threadQueue.Add(worker);
             }
 
-            foreach (ContactImportWorker worker in _threadQueue)
+            foreach (ContactImportWorker worker in new List<ContactImportWorker>(_threadQueue))
             {
                 // The handler is attached before the thread starts, so the completion cannot fire
                 // unobserved.
