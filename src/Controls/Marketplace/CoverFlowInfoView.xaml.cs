@@ -189,6 +189,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 if (curProduct.Versions.Count <= 0)
 
                     liGet.Visibility = Visibility.Collapsed;
+                else
+                    liGet.Visibility = Visibility.Visible;
             }
         }
 
