@@ -361,7 +361,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             // and queued calls run in order.
             this.Dispatcher.BeginInvoke(new Action( () => 
                 { 
-            if (Promotion == null || Promotion.ProductList == null || Promotion.ProductList.Count <= 0)
+            // An empty preview means a reload is queued and will rebuild the window itself.
+            if (Promotion == null || Promotion.ProductList == null || Promotion.ProductList.Count <= 0 || icPreview.Items.Count == 0)
             {
                 return;
             }
