@@ -120,6 +120,10 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                     this.HideSpinner();
                     Promotion p = ppw.OutPromotions[0];
                     tbTitle.Text = p.PromotionTitle;
+                    imgPromo.Source = null;
+                    btnPromoImage.DataContext = null;
+                    imgPromo2.Source = null;
+                    btnPromoImage2.DataContext = null;
                     if (p.ProductList != null && p.ProductList.Count > 0)
                     {
                         ImageAsyncHelper.SetSourceUri(imgPromo, new Uri(p.ProductList[0].BannerPathLarge, UriKind.RelativeOrAbsolute));
