@@ -83,7 +83,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         /// </summary>
         public void Load(Product p)
         {
-            Gift g = Gift;
+            Gift g = new Gift();
+            Gift = g;
             g.GiftEmail = string.Empty;
             g.GiftMessage = string.Empty;
             g.GiftCode = string.Empty;
