@@ -79,6 +79,10 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             this.tbGetNow.Text = product.CurrentPrice <= 0 ? "GET " : "BUY ";
 
             // For Actions
+            this.btnGet.IsEnabled = true;
+            this.btnAddCart.IsEnabled = true;
+            this.btnAddWishlist.IsEnabled = true;
+            this.btnRedownload.IsEnabled = true;
             var download = Belrezo.AvenueClient.AppServices.ContentManager.Downloads_Get(product.ProductId);
             // && binds tighter than ||, so a purchased product always takes this branch, even with
             // an Uninstalled download or no download at all.
