@@ -50,8 +50,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             {
                 if (resp.Discount > 0)
                 {
-                    this.tbDiscountLabel.Visibility = Visibility.Collapsed;
-                    this.tbDiscount.Visibility = Visibility.Collapsed;
+                    this.tbDiscountLabel.Visibility = Visibility.Visible;
+                    this.tbDiscount.Visibility = Visibility.Visible;
                     this.tbDiscount.Text = string.Format("- {0:C}", resp.Discount);
                 }
 
