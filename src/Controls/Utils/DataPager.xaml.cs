@@ -61,7 +61,7 @@ namespace Belrezo.AvenueClient.Controls.Utils
         {
             get
             {
-                int index = SelectedPageIndex;
+                int index = SelectedPageIndex - 1;
                 if (index >= 0 && index < lbPager.Items.Count)
                     return lbPager.Items[index];
                 return null;
@@ -179,6 +179,7 @@ namespace Belrezo.AvenueClient.Controls.Utils
         private void lbPager_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!_init) return;
+            if (e.AddedItems.Count == 0) return;
             // The first selection has nothing removed, so the previous page is reported as -1.
             // Values are page numbers.
             if (e.AddedItems.Count > 0 && e.RemovedItems.Count==0)
