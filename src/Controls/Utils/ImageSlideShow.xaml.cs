@@ -226,7 +226,17 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
                         case MediaType.video:
                         case MediaType.youtube:
-                            meMain.Source = new Uri(p.MediaURI, UriKind.RelativeOrAbsolute);
+                            try
+                            {
+                                meMain.Source = new Uri(p.MediaURI, UriKind.RelativeOrAbsolute);
+                            }
+                            catch (UriFormatException)
+                            {
+                                ImageAsyncHelper.SetSourceUri(imgMain, new Uri("/Images/128/Belrezo_Mark.png", UriKind.RelativeOrAbsolute));
+                                imgMain.Visibility = Visibility.Visible;
+                                meMain.Visibility = Visibility.Collapsed;
+                                break;
+                            }
                             imgMain.Visibility = Visibility.Collapsed;
                             meMain.Visibility = Visibility.Visible;
                             meMain.Play();
