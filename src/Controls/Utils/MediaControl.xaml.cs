@@ -333,6 +333,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
             _isSliderDragging = false;
             // The seek happens once, on release, rather than on every drag step.
             media.Position = TimeSpan.FromSeconds(sliderTimeline.Value);
+            if (_isPlaying)
+                _mediaTimer.Start();
         }
 
         private void media_MouseEnter(object sender, MouseEventArgs e)
