@@ -54,7 +54,7 @@ namespace Belrezo.AvenueClient.Controls.Utils
         }
 
         /// <summary>
-        /// Places the overlay at its own render size, centred. A 200x100 element with a 50x20
+        /// Places the overlay at its own desired size, centred. A 200x100 element with a 50x20
         /// overlay gets (75,40)-(125,60).
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
@@ -88,11 +88,11 @@ namespace Belrezo.AvenueClient.Controls.Utils
             p2 = new Point();
             try
             {
-                p1.X = AdornedElement.RenderSize.Width / 2 - _adorningElement.RenderSize.Width / 2;
-                p1.Y = AdornedElement.RenderSize.Height / 2 - _adorningElement.RenderSize.Height / 2;
+                p1.X = AdornedElement.RenderSize.Width / 2 - _adorningElement.DesiredSize.Width / 2;
+                p1.Y = AdornedElement.RenderSize.Height / 2 - _adorningElement.DesiredSize.Height / 2;
 
-                p2.X = AdornedElement.RenderSize.Width / 2 + _adorningElement.RenderSize.Width / 2;
-                p2.Y = AdornedElement.RenderSize.Height / 2 + _adorningElement.RenderSize.Height / 2;
+                p2.X = AdornedElement.RenderSize.Width / 2 + _adorningElement.DesiredSize.Width / 2;
+                p2.Y = AdornedElement.RenderSize.Height / 2 + _adorningElement.DesiredSize.Height / 2;
             }
             catch { }
         }
