@@ -30,6 +30,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
         int _sessionId = 0;
 
         Product _product = null;
+
+        ProductReviewLoader _currentLoader = null;
         #endregion
 
         #region Public Events
@@ -163,6 +165,7 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
                 // Setup Search Completed Event
                 pReviewLoader.ProductReviewLoadComplete += new ProductReviewLoader.ProductReviewLoadCompleteEventHandler(this.ProductReviewLoadComplete);
+                _currentLoader = pReviewLoader;
 
                 // Run Search
                 pReviewLoader.DoWorkAsync();
@@ -183,14 +186,22 @@ namespace Belrezo.AvenueClient.Controls.Utils
         void ProductReviewLoadComplete(object sender, EventArgs e)
         {
             long iTotalReviews = 0;
+            bool bStatusShown = false;
             ProductReviewLoader currLoader = sender as ProductReviewLoader;
+
+            // Results from a loader replaced by a later request are ignored.
+            if (currLoader != _currentLoader)
+                return;
 
             try
             {
                 // A cancelled loader touches nothing here, but the finally block still runs and
                 // raises ReviewsLoaded.
                 if (currLoader.CancellationPending)
+                {
+                    bStatusShown = true;
                     return;
+                }
 
                 iTotalReviews = (long)currLoader.OutTotalProductReviewCount;
 
@@ -212,6 +223,7 @@ namespace Belrezo.AvenueClient.Controls.Utils
                     this.Inner_LoadProductReviews(null);
 
                     loaderStatus.Show(currLoader.OutErrorMsg, false);
+                    bStatusShown = true;
                     return;
                 }
 
@@ -229,17 +241,18 @@ namespace Belrezo.AvenueClient.Controls.Utils
                 this.Inner_LoadProductReviews(null);
 
                 this.loaderStatus.Show("There was an error while trying to retrieve user reviews.", false);
+                bStatusShown = true;
             }
             finally
             {
-                // Runs on every exit path, so ReviewsLoaded fires once per completed loader,
-                // whether it succeeded, failed or was cancelled.
-                if (iTotalReviews > 0)
+                // Runs on every exit path, so ReviewsLoaded fires once per completed current
+                // loader, whether it succeeded, failed or was cancelled.
+                if (!bStatusShown && iTotalReviews > 0)
                 {
                     // Product Reviews were found
                     this.loaderStatus.Hide();
                 }
-                else
+                else if (!bStatusShown)
                 {
                     // No Product Reviews found
                     this.loaderStatus.Show("No reviews found.", false);
