@@ -55,7 +55,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
         public static readonly DependencyProperty ShadowColorProperty =
             DependencyProperty.Register(
-            "ShadowColor", typeof(Color), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox));
+            "ShadowColor", typeof(Color), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox),
+            new PropertyMetadata(new PropertyChangedCallback(PropChangedCallback)));
 
         public Color ShadowColor
         {
@@ -65,7 +66,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
         public static readonly DependencyProperty SpreadProperty =
             DependencyProperty.Register(
-            "Spread", typeof(double), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox));
+            "Spread", typeof(double), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox),
+            new PropertyMetadata(new PropertyChangedCallback(PropChangedCallback)));
 
         public double Spread
         {
@@ -85,7 +87,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
         public static readonly DependencyProperty ModeProperty =
             DependencyProperty.Register(
-            "Mode", typeof(Modes), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox));
+            "Mode", typeof(Modes), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox),
+            new PropertyMetadata(new PropertyChangedCallback(PropChangedCallback)));
 
         public enum Modes
         {
@@ -101,7 +104,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
         public static readonly DependencyProperty DistanceProperty =
             DependencyProperty.Register(
-            "Distance", typeof(double), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox));
+            "Distance", typeof(double), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox),
+            new PropertyMetadata(new PropertyChangedCallback(PropChangedCallback)));
 
         public double Distance
         {
@@ -111,7 +115,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
 
         public static readonly DependencyProperty AngleProperty =
              DependencyProperty.Register(
-            "Angle", typeof(double), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox));
+            "Angle", typeof(double), typeof(Belrezo.AvenueClient.Controls.Utils.ShadowBox),
+            new PropertyMetadata(new PropertyChangedCallback(PropChangedCallback)));
 
         public double Angle
         {
