@@ -62,6 +62,8 @@ namespace Belrezo.AvenueClient.Controls.Apps
         public App_CoverFlowView()
         {
             InitializeComponent();
+            this.Loaded += (s, args) => CheckDataContextUpdates();
+            this.Unloaded += (s, args) => CurrentApp.InstallList.CollectionChanged -= new NotifyCollectionChangedEventHandler(InstallList_CollectionChanged);
         }
         #endregion
 

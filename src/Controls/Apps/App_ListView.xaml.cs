@@ -28,6 +28,8 @@ namespace Belrezo.AvenueClient.Controls.Apps
         public App_ListView()
         {
             InitializeComponent();
+            this.Loaded += (s, args) => CheckDataContextUpdates();
+            this.Unloaded += (s, args) => CurrentApp.InstallList.CollectionChanged -= InstallList_CollectionChanged;
         }
 
         private void btnItem_Click(object sender, RoutedEventArgs e)
