@@ -109,7 +109,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         /// </summary>
         public void Load(ProductPurchaseRequest p)
         {
-            Gift g = Gift;
+            Gift g = new Gift();
+            Gift = g;
             g.GiftEmail = string.Empty;
             g.GiftMessage = string.Empty;
             g.GiftCode = string.Empty;
@@ -132,7 +133,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         /// </summary>
         public void Load(List<ProductPurchaseRequest> giftItems)
         {
-            Gift g = Gift;
+            Gift g = new Gift();
+            Gift = g;
             g.GiftEmail = string.Empty;
             g.GiftMessage = string.Empty;
             g.GiftCode = string.Empty;
