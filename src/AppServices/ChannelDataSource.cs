@@ -666,11 +666,11 @@ namespace Belrezo.AvenueClient.AppServices
             string feedUrl = ConfigurationManager.AppSettings["newsFeedUri"] ?? "http://news.example/?q=rss.xml";
             if (!Uri.IsWellFormedUriString(feedUrl, UriKind.Absolute))
                 feedUrl = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, feedUrl);
-            Channel tvGuide = new Channel("News", "Check out the latests news from Belrezo",
+            Channel newsChannel = new Channel("News", "Check out the latests news from Belrezo",
                             feedUrl, "",
                             feedUrl,0);
 
-            defaultChannels.Add(tvGuide);
+            defaultChannels.Add(newsChannel);
 
             return defaultChannels;
             

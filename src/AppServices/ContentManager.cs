@@ -2245,7 +2245,7 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
 
             try
             {
-                Dictionary<Guid, Gift> hacheGifts = new Dictionary<Guid, Gift>();
+                Dictionary<Guid, Gift> giftsById = new Dictionary<Guid, Gift>();
                 DataTable giftsTable = new DataTable();
                 DataTable giftItemsTable = new DataTable();
                 using (SQLiteConnection conn = ContentManager.GetNewConnection())
@@ -2277,7 +2277,7 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
 
                     // Indexing gifts by id lets each item row find its gift without a second
                     // query. giftId is the primary key, so Add cannot see a duplicate.
-                    hacheGifts.Add(g.GiftId, g);
+                    giftsById.Add(g.GiftId, g);
                     outGifts.Add(g);
                 }
 
@@ -2298,7 +2298,7 @@ CREATE TABLE IF NOT EXISTS nev_shopping_cart (
                     Gift g;
                     // An item whose giftId has no row in nev_shopping_cart_gifts is dropped from
                     // both outputs.
-                    if (hacheGifts.TryGetValue(giftId, out g))
+                    if (giftsById.TryGetValue(giftId, out g))
                     {
                         g.GiftItems.Add(gi);
 

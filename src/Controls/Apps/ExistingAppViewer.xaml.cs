@@ -253,8 +253,8 @@ namespace Belrezo.AvenueClient.Controls.Apps
 				download.VersionName = fileInfo.ProductVersion == null ? string.Empty : fileInfo.ProductVersion;
 				download.DownloadPath = string.Empty;
 
-				bool success2 = ContentManager.Installs_InsertOrUpdate(download);
-				if (!success2)
+				bool saved = ContentManager.Installs_InsertOrUpdate(download);
+				if (!saved)
 				{
 					success = false;
 				}

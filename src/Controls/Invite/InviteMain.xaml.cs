@@ -43,23 +43,23 @@ namespace Belrezo.AvenueClient.Controls.Invite
 
         private void hlInviteTerms_Click(object sender, RoutedEventArgs e)
         {
-            var wilo = Window.GetWindow(this);
+            var ownerWindow = Window.GetWindow(this);
             TOSAgreement ctrl = new TOSAgreement(DocumentType.TermsOfService);
             PopupFrame frm;
 
             // The page's window becomes the owner, and ShowDialog blocks until the popup closes.
-            frm = new PopupFrame("Belrezo Terms Of Service", ctrl, wilo) { AllowScroll = false };
+            frm = new PopupFrame("Belrezo Terms Of Service", ctrl, ownerWindow) { AllowScroll = false };
             ctrl.LicenseOk += delegate { frm.Close(); };
             frm.ShowDialog();
         }
 
         private void hlPrivacyPolicy_Click(object sender, RoutedEventArgs e)
         {
-            var wilo = Window.GetWindow(this);
+            var ownerWindow = Window.GetWindow(this);
             TOSAgreement ctrl = new TOSAgreement(DocumentType.PrivacyPolicy);
             PopupFrame frm;
 
-            frm = new PopupFrame("Belrezo Privacy Policy", ctrl, wilo) { AllowScroll = false };
+            frm = new PopupFrame("Belrezo Privacy Policy", ctrl, ownerWindow) { AllowScroll = false };
             ctrl.LicenseOk += delegate { frm.Close(); };
             frm.ShowDialog();
         }

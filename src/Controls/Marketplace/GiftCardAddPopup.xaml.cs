@@ -104,11 +104,11 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
             InitializeComponent();
             IsGiftUpdate = isGiftUpdate;
             List<Gift> sentGifts;
-            List<ProductPurchaseRequest> receivedGifts;
+            List<ProductPurchaseRequest> giftItems;
 
             // Sent gifts feed the "To:" dropdown. The list may be null or empty, and in that case
             // the "No previous gifts" overlay in the same grid cell is shown.
-            ContentManager.ShoppingCart_GetGifts(out sentGifts, out receivedGifts);
+            ContentManager.ShoppingCart_GetGifts(out sentGifts, out giftItems);
             lbGiftEmails.ItemsSource = sentGifts;
             bNoGifts.Visibility = (sentGifts != null && sentGifts.Count > 0) ? Visibility.Collapsed : Visibility.Visible;
         }

@@ -110,8 +110,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 // remove from wish list
                 if (retval == true)
                 {
-                    bool retval2 = AVClientManager.WishLists_RemoveProduct(prod, CurrentApp.ProxyClient, out errMsg);
-                    OnWishListItemRemoved(new WishListItemEventArgs(prod, !retval2));
+                    bool removed = AVClientManager.WishLists_RemoveProduct(prod, CurrentApp.ProxyClient, out errMsg);
+                    OnWishListItemRemoved(new WishListItemEventArgs(prod, !removed));
                 }
             }
         }
