@@ -1344,8 +1344,8 @@ namespace Belrezo.AvenueClient
 
         public void Notify_Wishlist(string title, string msg)
         {
-            TextBlock txtFrom = (MainWindow as MainWindow).tbWishlist as TextBlock;
-            Grid grid = (MainWindow as MainWindow).grdMain as Grid;
+            TextBlock txtFrom = (MainWindow as MainWindow).tbWishlist;
+            Grid grid = (MainWindow as MainWindow).grdMain;
             // The notification is placed just below the wishlist text: 4 px right of its left edge
             // and at its bottom in grdMain coordinates.
             Point pt = txtFrom.TransformToAncestor(grid).Transform(new Point());
@@ -1355,8 +1355,8 @@ namespace Belrezo.AvenueClient
 
         public void Notify_ShoppingCart(string title, string msg)
         {
-            TextBlock txtFrom = (MainWindow as MainWindow).tbCart as TextBlock;
-            Grid grid = (MainWindow as MainWindow).grdMain as Grid;
+            TextBlock txtFrom = (MainWindow as MainWindow).tbCart;
+            Grid grid = (MainWindow as MainWindow).grdMain;
             Point pt = txtFrom.TransformToAncestor(grid).Transform(new Point());
 
             Notify_Main(title, msg, pt.X + 4, pt.Y + txtFrom.ActualHeight);
@@ -1364,8 +1364,8 @@ namespace Belrezo.AvenueClient
 
         public void Notify_Download(string title, string msg)
         {
-            var fromPanelBar = (MainWindow as MainWindow).rpbiDownloads as RadPanelBarItem;
-            Grid grid = (MainWindow as MainWindow).grdMain as Grid;
+            var fromPanelBar = (MainWindow as MainWindow).rpbiDownloads;
+            Grid grid = (MainWindow as MainWindow).grdMain;
             Point pt = fromPanelBar.TransformToAncestor(grid).Transform(new Point());
 
             // The notification is placed 4 px past the right edge of the Downloads item and 4 px
@@ -1375,8 +1375,7 @@ namespace Belrezo.AvenueClient
 
         public void Notify_Main(string title, string msg)
         {
-            Grid grid = (MainWindow as MainWindow).grdMain as Grid;
-            Tooltip_Main tooltip = (MainWindow as MainWindow).NotificationControl;
+            Grid grid = (MainWindow as MainWindow).grdMain;
 
             // The default spot is 280 px left of the right edge and 120 px above the bottom of
             // grdMain. For example, a 1024 x 768 grid places it at (744, 648).

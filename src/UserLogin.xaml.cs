@@ -120,7 +120,7 @@ namespace Belrezo.AvenueClient
 
                 //Valid user login
                 //store alias and connection info locally
-                conCache = authenticator.ConnectionCache as ConnectionCache;
+                conCache = authenticator.ConnectionCache;
                 conCache.Alias = CurrentApp.ProxyClient.UserAlias;
                 conCache.RememberMe = this.chkRememberMe.IsChecked.HasValue ? this.chkRememberMe.IsChecked.Value : false;
                 

@@ -407,7 +407,6 @@ namespace Belrezo.AvenueClient.Base
 
                 if (dr != null && dr == true)
                 {
-                    ContentManager conts = new ContentManager();
                     if (ContentManager.Installs_Delete(uninstaller.DownloadInfo.AppId) == false)
                     {
                         ShowMessageDialog("Application Uninstall Failed", "The application could not be removed from Avenue due to an unexpected error.  Please try uninstalling the applicatino again, and if the problem continues, please contact support.");

@@ -80,7 +80,6 @@ namespace Belrezo.AvenueClient.Controls.Apps
          ScrollViewer destination = e.Options.Destination as ScrollViewer;
          ClientDownload appBeingDragged = e.Options.Payload as ClientDownload;
 
-         TreeViewDragCue dragCue = e.Options.DragCue as TreeViewDragCue;
          if (e.Options.Status == DragStatus.DropPossible)
          {
             (e.Options.DragCue as TreeViewDragCue).DragActionContent = string.Format("Add {0} to My Favorites", appBeingDragged.Name);

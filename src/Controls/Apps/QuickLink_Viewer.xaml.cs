@@ -263,7 +263,7 @@ namespace Belrezo.AvenueClient.Controls.Apps
             // templates
             if (sender is ListView)
             {
-               dragCue.ItemTemplate = (((sender as ListView).View as GridView).Columns[0] as GridViewColumn).CellTemplate;
+               dragCue.ItemTemplate = ((sender as ListView).View as GridView).Columns[0].CellTemplate;
             }
             else if (sender is ItemsControl)
             {

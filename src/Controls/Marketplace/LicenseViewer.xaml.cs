@@ -200,8 +200,6 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         /// </summary>
         private void PerformLoginCheck(object sender, UserLoginCheckEventArgs e)
         {
-            var mDataContext = this.DataContext;
-
             var loginCheck = sender as Belrezo.AvenueClient.Controls.SignUp.UserLoginCheck;
             var parentWindow = Window.GetWindow(loginCheck);
             if (parentWindow != null)

@@ -135,8 +135,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace {
     private void ShopCartView_ItemRemoved(object sender, ShoppingCartItemEventArgs e)
     {
       if (!e.Failed) {
-        Products.Remove((ProductPurchaseRequest)e.Product);
-        lbProducts.Items.Remove((ProductPurchaseRequest)e.Product);
+        Products.Remove(e.Product);
+        lbProducts.Items.Remove(e.Product);
 
         if (Products.Count <= 0) {
           // The empty-cart message appears only when no product remains and no gift has any items.

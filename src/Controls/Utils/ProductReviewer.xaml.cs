@@ -203,7 +203,7 @@ namespace Belrezo.AvenueClient.Controls.Utils
                     return;
                 }
 
-                iTotalReviews = (long)currLoader.OutTotalProductReviewCount;
+                iTotalReviews = currLoader.OutTotalProductReviewCount;
 
                 if (iTotalReviews > 0)
                 {
