@@ -227,15 +227,8 @@ namespace Belrezo.AvenueClient.AppServices
             try
             {
                 // code to handle an edge case for cancellation
-                if (_requestCancelled)
-                {
-                    // The flag is consumed so that a later run is not cancelled as well.
-                    _requestCancelled = false;
-
-                    _downloadInfo.AppState = ApplicationState.DOWNLOAD_CANCELLED;
-                    _outDownloadStatus = FileDownloaderStatus.REQUEST_CANCELDOWNLOAD;
+                if (TakeCancelRequest())
                     return;
-                }
 
                 // setup a Product List to pass to the download request
                 var pList = new System.Collections.Generic.List<ProductRequest> { new ProductRequest(_downloadInfo.ProductId, _downloadInfo.ProductVersionId, _authProxy.MachineId) };
@@ -296,14 +289,8 @@ namespace Belrezo.AvenueClient.AppServices
                 _startTime = DateTime.Now;
 
                 // A cancel that arrived during the service request is honoured before the transfer.
-                if (_requestCancelled)
-                {
-                    _requestCancelled = false;
-
-                    _downloadInfo.AppState = ApplicationState.DOWNLOAD_CANCELLED;
-                    _outDownloadStatus = FileDownloaderStatus.REQUEST_CANCELDOWNLOAD;
+                if (TakeCancelRequest())
                     return;
-                }
 
                 _outDownloadStatus = FileDownloaderStatus.SUCCESS;
 
@@ -344,6 +331,19 @@ namespace Belrezo.AvenueClient.AppServices
             {
                 _contentProxy = null;
             }
+        }
+
+        // Ends the run as cancelled when a cancel is pending. The flag is consumed so that a later
+        // run is not cancelled as well.
+        private bool TakeCancelRequest()
+        {
+            if (!_requestCancelled)
+                return false;
+
+            _requestCancelled = false;
+            _downloadInfo.AppState = ApplicationState.DOWNLOAD_CANCELLED;
+            _outDownloadStatus = FileDownloaderStatus.REQUEST_CANCELDOWNLOAD;
+            return true;
         }
 
         private void Worker_DoWork(object sender, DoWorkEventArgs e)
