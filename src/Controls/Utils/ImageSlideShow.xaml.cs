@@ -232,10 +232,8 @@ namespace Belrezo.AvenueClient.Controls.Utils
                             }
                             catch (UriFormatException)
                             {
-                                ImageAsyncHelper.SetSourceUri(imgMain, new Uri("/Images/128/Belrezo_Mark.png", UriKind.RelativeOrAbsolute));
-                                imgMain.Visibility = Visibility.Visible;
-                                meMain.Visibility = Visibility.Collapsed;
-                                break;
+                                // A malformed address shows the placeholder, as an unknown media type does.
+                                goto default;
                             }
                             imgMain.Visibility = Visibility.Collapsed;
                             meMain.Visibility = Visibility.Visible;
