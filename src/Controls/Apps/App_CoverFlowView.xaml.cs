@@ -93,6 +93,16 @@ namespace Belrezo.AvenueClient.Controls.Apps
 
         private void DownloadedAppViewBase_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            ClientDownload oldItem = e.OldValue as ClientDownload;
+            if (oldItem != null)
+            {
+                var oldFd = CurrentApp.DownloadUIList.FirstOrDefault(curr => curr.DownloadInfo.ProductId == oldItem.ProductId);
+                if (oldFd != null)
+                {
+                    oldFd.FileDownloadProgressChanged -= new FileDownloader.FileDownloadProgressChangedEventHandler(FileDownloadProgressChanged);
+                    oldFd.FileDownloadComplete -= new FileDownloader.FileDownloadCompleteEventHandler(fd_FileDownloadComplete);
+                }
+            }
             // Rebuilds the tile every time it is bound to another download.
             CheckDataContextUpdates();
         }
@@ -286,7 +296,7 @@ namespace Belrezo.AvenueClient.Controls.Apps
                     return;
                 }
                 var dl = DataContext as ClientDownload;
-                if (dl == null)
+                if (dl == null || dl.ProductId != pi.DownloadInfo.ProductId)
                 {
                     return;
                 }

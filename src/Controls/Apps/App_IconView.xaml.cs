@@ -49,6 +49,16 @@ namespace Belrezo.AvenueClient.Controls.Apps
 
         private void DownloadedAppViewBase_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            ClientDownload oldItem = e.OldValue as ClientDownload;
+            if (oldItem != null)
+            {
+                FileDownloader oldFd = CurrentApp.DownloadUIList.FirstOrDefault(curr => curr.DownloadInfo.ProductId == oldItem.ProductId);
+                if (oldFd != null)
+                {
+                    oldFd.FileDownloadProgressChanged -= new FileDownloader.FileDownloadProgressChangedEventHandler(FileDownloadProgressChanged);
+                    oldFd.FileDownloadComplete -= new FileDownloader.FileDownloadCompleteEventHandler(fd_FileDownloadComplete);
+                }
+            }
             CheckDataContextUpdates();
         }
 
@@ -85,7 +95,7 @@ namespace Belrezo.AvenueClient.Controls.Apps
                         return;
 
                     ClientDownload cd = this.DataContext as ClientDownload;
-                    if (cd == null)
+                    if (cd == null || cd.ProductId != pi.DownloadInfo.ProductId)
                         return;
                     cd.SetData(pi.DownloadInfo);
 
