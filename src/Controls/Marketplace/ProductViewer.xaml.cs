@@ -369,6 +369,7 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
         private int _sessionId = 0;
 
         private ProductLoader _productLoader;
+        private ProductLoader_Promotions _promotionLoader;
 
         private bool _showFeatures = false;
         
@@ -774,6 +775,9 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 pp.PageNumber = 1;
 
                 ProductLoader_Promotions pl = new ProductLoader_Promotions();
+                if (_promotionLoader != null)
+                    _promotionLoader.CancelRequest();
+                _promotionLoader = pl;
                 pl.Proxy = CurrentApp.ProxyClient;
                 pl.PromotionParams = pp;
                 pl.ProductLoadComplete += new ProductLoader_Promotions.ProductLoadCompleteEventHandler(PromotionsProductLoad_Complete);
@@ -833,6 +837,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 btnMinimize.Visibility = Visibility.Collapsed;
                 if (_showFeatures)
                     ShowFeatures(false);
+                if (_promotionLoader != null)
+                    _promotionLoader.CancelRequest();
                 loaderStatus.Show("Searching for apps...", true);
                 spIcon.Visibility = Visibility.Collapsed;
                 spCoverFlow.Visibility = Visibility.Collapsed;
@@ -932,6 +938,8 @@ namespace Belrezo.AvenueClient.Controls.Marketplace
                 btnMinimize.Visibility = Visibility.Collapsed;
                 if (_showFeatures)
                     ShowFeatures(false);
+                if (_promotionLoader != null)
+                    _promotionLoader.CancelRequest();
                 loaderStatus.Show("Searching for apps...", true);
                 spIcon.Visibility = Visibility.Collapsed;
                 spCoverFlow.Visibility = Visibility.Collapsed;
